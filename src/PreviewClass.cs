@@ -557,16 +557,16 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
 
       switch (prop.StringType)
       {
-        case PropStringType.OpenRGB:
-        case PropStringType.ClosedRGB:
+        case PropStringType.DumbRGB:
+        case PropStringType.RGB:
           if (prop.OffsetR < 0 || prop.OffsetG < 0 || prop.OffsetB < 0)
           {
             warnings.Warnings.Add("\"" + prop.Name + "\" has an invalid RGB order. Go to the Prop Definition screen and re-save the prop.");
           }
 
           break;
-        case PropStringType.OpenRGBW:
-        case PropStringType.ClosedRGBW:
+        case PropStringType.DumbRGBW:
+        case PropStringType.RGBW:
           if (prop.OffsetR < 0 || prop.OffsetG < 0 || prop.OffsetB < 0 || prop.OffsetW < 0)
           {
             warnings.Warnings.Add("\"" + prop.Name + "\" has an invalid RGBW order. Go to the Prop Definition screen and re-save the prop.");

@@ -350,6 +350,22 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
     }
 
     /// <summary>
+    /// The prop's nodes, built on first use like FirstNode.
+    /// </summary>
+    public ImmutableArray<PropNodeClass> NodeList
+    {
+        get
+        {
+            if (Interlocked.Exchange(ref shapeInitStatus, 1) == 0)
+            {
+                nodeArray = InitShape();
+            }
+
+            return nodeArray ?? ImmutableArray<PropNodeClass>.Empty;
+        }
+    }
+
+    /// <summary>
     /// If true, then the prop has moved, BUT you should only use the it to just forward move commands to the props
     /// used in the layout. It could mess up edit/snap to grid, etc...
     /// </summary>
@@ -1888,7 +1904,7 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
         {
             // Pixels use one grid row per string; every other type uses one row per channel.
             ChannelInfo.ChannelGridFormat = IsRgbPixels
-                ? ChannelGridFormats.PixelColorAbcgr
+                ? ChannelGridFormats.EntryPerString
                 : ChannelGridFormats.EntryPerChannel;
         }
 
@@ -2019,7 +2035,7 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
 
                     break;
 
-                case ChannelGridFormats.PixelColorAbcgr:
+                case ChannelGridFormats.EntryPerString:
 
                     // One grid row per string in this format; extra rows from a previous, larger
                     // shape are dropped first.

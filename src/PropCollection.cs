@@ -6,7 +6,7 @@ namespace ZenriVel.Preview;
 public class PropCollection : SharedObjectSubCollection<PropClass> {
 
     #region Overrides
-    public override void InitCollection( IProgress<int>? progress ) {
+    public override void InitCollection( IProgress<int>? progress = null ) {
         base.InitCollection( progress );
         UpdateMasterProps();
     }

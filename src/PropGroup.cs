@@ -367,7 +367,7 @@ namespace ZenriVel.Preview
                                     string unitCircuit = String.Empty;
                                     if (propNode.ChannelCount > 0)
                                     {
-                                        if (toChange.Prop.DeviceType == RALLEREXDeviceType.USB)
+                                        if (toChange.Prop.DeviceType == LORDeviceType.LOR)
                                         {
                                             // USB cable
                                             unitCircuit = "<br>u" + propNode.Channels[0].UnitNumber.ToString("X2") + "c" + propNode.Channels[0].Circuit.ToString();
@@ -446,7 +446,7 @@ namespace ZenriVel.Preview
             return null;
         }
 
-        public override void WriteXmlCollections(XmlWriter writer, RALLEREXResult result)
+        public override void WriteXmlCollections(XmlWriter writer, LORResult result)
         {
             foreach (PropGroupMember member in this.memberList)
             {
@@ -556,7 +556,7 @@ namespace ZenriVel.Preview
             }
             catch (Exception ex)
             {
-                ZenriVel.DotNetShared.LogUtils.Instance.SendErrorToRALLEREX(this.logger, ex, "UpdateBoundaries: " + DebugInfo);
+                ZenriVel.DotNetShared.LogUtils.Instance.SendErrorToLOR(this.logger, ex, "UpdateBoundaries: " + DebugInfo);
                 // Rethrown after logging, so callers still see the failure.
                 throw;
             }

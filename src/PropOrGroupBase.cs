@@ -15,7 +15,7 @@ namespace ZenriVel.Preview
 	/// only need to be referenced when working with root elements.</remarks>
 	#pragma warning disable CA1506
 	[Obfuscation(Exclude = true)]
-	public abstract class PropOrGroupBase : NameIdCollection.SharedObjectBase
+	public abstract class PropOrGroupBase : DotNetShared.NameIdCollection.SharedObjectBase
 	{
 		/// <summary>The default value for the effect bulb size.</summary>
 		public const int EffectBulbSizeDefault = 1;

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Xml;
 using ZenriVel.DotNetShared;
-using ZenriVel.UserContent.Shapes;
 using SkiaSharp;
 
 namespace ZenriVel.Preview;

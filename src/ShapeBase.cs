@@ -162,7 +162,7 @@ public abstract class ShapeBase
     /// <summary>
     /// This is usually "lights", but in an RGB String it is "RGB Nodes"
     /// </summary>
-    public string NodeLabel => Prop.StringType != default(StringTypeEnum) ? "RGB Nodes" : "lights";
+    public string NodeLabel => Prop.StringType != default(PropStringType) ? "RGB Nodes" : "lights";
 
     public ReadOnlyCollection<int> NodesPerString { get; }
     protected List<int> NodesPerStringList { get; }
@@ -543,7 +543,7 @@ public abstract class ShapeBase
             bool isVertLeftRight = !isRightSide;
 
             // Draw the label
-            g.DrawText(str: (legacyStr + 1).ToString(), x: strHorizPos, y: vertPos + 3, textPaint);
+            g.DrawText(text: (legacyStr + 1).ToString(), x: strHorizPos, y: vertPos + 3, textPaint);
 
             // Draw the string
             for (int fold = 0; fold <= numFolds; ++fold)
@@ -618,7 +618,7 @@ public abstract class ShapeBase
             bool isVertLeftRight = !labelTop;
 
             // Draw the label
-            g.DrawText(str: (legacyStr + 1).ToString(), x: horizontalPos - 3, y: labelTop ? 10 : labelBottomEdge + 11, textPaint);
+            g.DrawText(text: (legacyStr + 1).ToString(), x: horizontalPos - 3, y: labelTop ? 10 : labelBottomEdge + 11, textPaint);
 
             // Draw the string
             for (int fold = 0; fold <= numFolds; ++fold)

@@ -24,7 +24,7 @@ namespace ZenriVel.Preview
             // Start locations ending in "CCW" reverse the direction the strings run around the
             // cylinder.
             bool invertAngle = loc.EndsWith("CCW");
-            float angleOffset = ShapeBase.GetAngleOffset360(Prop.StartLocation);
+            int angleOffset = ShapeBase.GetAngleOffset360(Prop.StartLocation);
             InitVertical360(invertAngle, angleOffset, nodes);
         }
 

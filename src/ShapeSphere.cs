@@ -11,6 +11,12 @@ namespace ZenriVel.Preview
         private double verticalPct;
         private readonly ShapeParameter verticalParm;
 
+        public ShapeSphere(PropClass prop) : base(prop)
+        {
+            verticalParm = new ShapeParameter(1, 100, 100, _ => "Vertical %");
+            ParmInfo = new ShapeParameter[] { StringCount, LightsPerString, FoldCount, verticalParm, ForwardTilt, Quarters, MotionEffectStart, Alternate };
+        }
+
         [field: Obfuscation(Exclude = false, Feature = "preset(maximum)")]
         protected override ShapeParameter[] ParmInfo { get; }
 

@@ -247,7 +247,7 @@ namespace ZenriVel.Preview
             Dictionary<ShapeCustomNode, List<SKPointI>> nodeRefs = new Dictionary<ShapeCustomNode, List<SKPointI>>();
             for (int ridx = 0; ridx < gridHeight; ridx++)
             {
-                ShapeCustomNode?[] thisRow = CustomGrid.GridArray[ridx];
+                ShapeCustomNode[] thisRow = CustomGrid.GridArray[ridx];
                 if (thisRow == null)
                 {
                     continue;
@@ -259,7 +259,7 @@ namespace ZenriVel.Preview
 
                 for (int cidx = 0; cidx < thisRow.Length; cidx++)
                 {
-                    ShapeCustomNode? node = thisRow[cidx];
+                    ShapeCustomNode node = thisRow[cidx];
                     // Cells with a non-positive string-and-node number are empty and get no light.
                     if (node.StringAndNodeNum <= 0)
                     {

@@ -2,7 +2,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Xml.Linq;
 using ZenriVel.DotNetShared;
-using ZenriVel.PreviewCollections;
+using static ZenriVel.Preview.PreviewCollections;
 using SkiaSharp;
 
 namespace ZenriVel.Preview;
