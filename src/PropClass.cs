@@ -1290,8 +1290,9 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
             // maps to the bottom; for example BufferY 0 with a height of 10 gives y 0.9.
             var x = (float)node.BufferX / BufferWi;
             var y = (float)(BufferHt - 1 - node.BufferY) / BufferHt;
-            // Add throws if two nodes share a pixel number.
-            pointDictionary.Add(node.PixelNumber, new SKPoint(x, y));
+            // Nodes are numbered from 1 in NodeList order, as the model file numbers them across
+            // all strings; pixel numbers restart on each string.
+            pointDictionary.Add(pointDictionary.Count + 1, new SKPoint(x, y));
         }
 
         foreach (var submodel in root.Elements("subModel"))
