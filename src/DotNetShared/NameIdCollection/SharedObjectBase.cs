@@ -24,6 +24,9 @@ public abstract class SharedObjectBase
     {
     }
 
+    /// <summary>The name, as messages that list objects show them.</summary>
+    public override string ToString() => Name;
+
     /// <summary>
     /// Sets each property from the attribute of its name, then reads the child elements.
     /// </summary>
