@@ -13,17 +13,16 @@ public class NetworkPreferences
         network == 0 ? "Regular" : "Aux " + (char)('A' + network - 1);
 
     /// <summary>
-    /// The network of a name that GetLorNetName gives, or of a plain number; -1 for neither.
+    /// The network of a name that GetLorNetName gives; -1 for none.
     /// </summary>
     public int GetLorNetNumber(string name)
     {
-        name = name.Trim();
         for (var network = 0; network < TotalLorNetworks; network++)
         {
-            if (string.Equals(GetLorNetName(network), name, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(GetLorNetName(network), name.Trim(), StringComparison.OrdinalIgnoreCase))
                 return network;
         }
 
-        return int.TryParse(name, out var number) ? number : -1;
+        return -1;
     }
 }
