@@ -37,12 +37,12 @@ public static class XmlUtils
         return attribute == null ? defaultValue : (T)FromInvariantString(typeof(T), attribute.Value);
     }
 
-    public static object FromInvariantString(Type type, string value) =>
+    internal static object FromInvariantString(Type type, string value) =>
         type == typeof(SKColor)
             ? SKColor.Parse(value)
             : TypeDescriptor.GetConverter(type).ConvertFromInvariantString(value)!;
 
-    public static string? ToInvariantString(object? value) => value switch
+    internal static string? ToInvariantString(object? value) => value switch
     {
         null => null,
         SKColor color => color.ToString(),

@@ -7,5 +7,5 @@ namespace ZenriVel.DotNetShared.OS;
 /// </summary>
 public class DefaultSettings : ISettings
 {
-    public SKColor DefaultCustomBulbColor { get; set; } = SKColors.White;
+    public SKColor DefaultCustomBulbColor => SKColors.White;
 }
