@@ -93,48 +93,24 @@ public abstract class ShapeFreeform : ShapeBase
         Prop.UpdateShape();
     }
 
-    public override void MoveBy(float dx, float dy)
-    {
-        // Building the nodes first makes any default points exist before they are moved.
-        var nodes = Prop.NodeList;
-        for (int i = 0; i < FreeformPointsProtected.Count; i++)
-        {
-            var pt = FreeformPointsProtected[i];
-            FreeformPointsProtected[i] = new SKPoint(pt.X + dx, pt.Y + dy);
-        }
-
-        UpdateScreenCoordinates(nodes);
-    }
+    public override void MoveBy(float dx, float dy) =>
+        TransformPoints(pt => new SKPoint(pt.X + dx, pt.Y + dy));
 
     public override void RotateBy(double centerX, double centerY, double deltaRadians)
     {
-        var nodes = Prop.NodeList;
         double cos = Math.Cos(deltaRadians);
         double sin = Math.Sin(deltaRadians);
-        for (int i = 0; i < FreeformPointsProtected.Count; i++)
+        TransformPoints(pt =>
         {
-            var pt = FreeformPointsProtected[i];
             double x = pt.X - centerX;
             double y = pt.Y - centerY;
-            FreeformPointsProtected[i] = new SKPoint((float)(centerX + x * cos - y * sin),
-                (float)(centerY + x * sin + y * cos));
-        }
-
-        UpdateScreenCoordinates(nodes);
+            return new SKPoint((float)(centerX + x * cos - y * sin), (float)(centerY + x * sin + y * cos));
+        });
     }
 
-    public override void ScaleBy(double centerX, double centerY, double ratioX, double ratioY)
-    {
-        var nodes = Prop.NodeList;
-        for (int i = 0; i < FreeformPointsProtected.Count; i++)
-        {
-            var pt = FreeformPointsProtected[i];
-            FreeformPointsProtected[i] = new SKPoint((float)(centerX + (pt.X - centerX) * ratioX),
-                (float)(centerY + (pt.Y - centerY) * ratioY));
-        }
-
-        UpdateScreenCoordinates(nodes);
-    }
+    public override void ScaleBy(double centerX, double centerY, double ratioX, double ratioY) =>
+        TransformPoints(pt => new SKPoint((float)(centerX + (pt.X - centerX) * ratioX),
+            (float)(centerY + (pt.Y - centerY) * ratioY)));
 
     /// <summary>
     /// Sets the base point of every screen coordinate from the freeform points, then has the prop
@@ -221,6 +197,21 @@ public abstract class ShapeFreeform : ShapeBase
     }
 
     protected override SKPoint ConvertBaseToScreen(SKPoint basePt) => basePt;
+
+    /// <summary>
+    /// Moves every point, then lays the nodes out along them again. The nodes are built first, so
+    /// any default points exist before they are moved.
+    /// </summary>
+    private void TransformPoints(Func<SKPoint, SKPoint> transform)
+    {
+        var nodes = Prop.NodeList;
+        for (int i = 0; i < FreeformPointsProtected.Count; i++)
+        {
+            FreeformPointsProtected[i] = transform(FreeformPointsProtected[i]);
+        }
+
+        UpdateScreenCoordinates(nodes);
+    }
 
     protected override void ReadXmlAttributes(XmlReader reader)
     {

@@ -46,12 +46,14 @@ public class SharedObjectCollection<T> : SharedObjectSubCollection<T> where T : 
     public async Task ReloadIfChangedAsync(LORResult? result, CancellationToken token)
     {
         var fileName = FileName;
-        if (fileName == null || !File.Exists(fileName) || File.GetLastWriteTimeUtc(fileName) == loadedWriteTime)
+        if (fileName == null || !File.Exists(fileName))
+            return;
+        var writeTime = File.GetLastWriteTimeUtc(fileName);
+        if (writeTime == loadedWriteTime)
             return;
 
         try
         {
-            var writeTime = File.GetLastWriteTimeUtc(fileName);
             var text = await File.ReadAllTextAsync(fileName, token);
             var loaded = new SharedObjectSubCollection<T>();
             using (var reader = XmlReader.Create(new StringReader(text)))
