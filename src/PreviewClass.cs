@@ -1014,9 +1014,12 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
       // If the clone dictionary already has a version, we don't need to make a new copy
       var memberId = member.PropOrGroup.Id;
       // copyDict is shared across the recursion, so a prop or group that appears several times is
-      // cloned once. Members already in the dictionary are left out of the new membership
-      // entirely, not linked to their existing copy.
-      if (!copyDict.ContainsKey(memberId))
+      // cloned once, and each later membership links to that copy.
+      if (copyDict.TryGetValue(memberId, out var existingCopy))
+      {
+        members.Add(new PropGroupMember(existingCopy, member.Orientation, member.Top, member.Left));
+      }
+      else
       {
         if (member.PropOrGroup is PropClass propClass)
         {

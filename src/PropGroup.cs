@@ -144,11 +144,11 @@ namespace ZenriVel.Preview
 
         public override void RotateBy(double centerX, double centerY, double deltaRadians)
         {
-            // Only props rotate; boundaries are not updated here.
             foreach (PropClass prop in this.PropList)
             {
                 prop.RotateBy(centerX, centerY, deltaRadians);
             }
+            this.UpdateBoundaries();
         }
 
         /// <summary>

@@ -213,7 +213,7 @@ namespace ZenriVel.Preview
 											i,
 											channelInfo.DeviceType,
 											(temp / channelInfo.MaxChannels) + 1,
-											0,
+											1,
 											(temp % channelInfo.MaxChannels) + 1);
 										++temp;
 									}

@@ -23,7 +23,7 @@ public class ChannelTests
         dmx.ChannelGrid = "Regular,12,7,156,,";
         dmx.Update();
         Assert.Equal("Regular,12,7,156,,", dmx.ChannelGrid);
-        Assert.Equal("D12.00.7", TextUtils.Channel2String(dmx.FirstChannel));
+        Assert.Equal("D12.01.7", TextUtils.Channel2String(dmx.FirstChannel));
 
         lor.ChannelGrid = "Nowhere,01,1,150,,";
         Assert.Throws<Exception>(() => lor.Init());
@@ -62,7 +62,7 @@ public class ChannelTests
         var dmx = TestSetup.Matrix("dmx", 2, 100, LORDeviceType.DMX);
         Assert.Equal("Regular,1,1,300,,;Regular,1,301,88,,", dmx.ChannelGrid);
         crossing = dmx.NodeList.Single(n => n.StringNum == 1 && n.Channels[0].Circuit == 511);
-        Assert.Equal(new[] { "D1.00.511", "D1.00.512", "D2.00.1" }, Channels(crossing));
+        Assert.Equal(new[] { "D1.01.511", "D1.01.512", "D2.01.1" }, Channels(crossing));
     }
 
     [Fact]

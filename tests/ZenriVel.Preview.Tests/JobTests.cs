@@ -142,6 +142,8 @@ public class JobTests
         group.MoveBy(-0.5f, 0);
         Assert.Equal(groupLeft - 0.5f, group.BoundaryLeft, 4);
         Assert.True(other.HasMoved);
+        group.RotateBy(0, 0, Math.PI / 2);
+        Assert.Equal(Math.Min(prop.BoundaryLeft, other.BoundaryLeft), group.BoundaryLeft, 4);
     }
 
     [Fact]
@@ -312,8 +314,9 @@ public class JobTests
 
         var clone = preview.CloneGroup(vertical, "v", new Dictionary<string, PropOrGroupBase>());
         Assert.Equal("v 2", clone.Name);
-        Assert.Equal((4, 15), (clone.BufferWi, clone.BufferHt));
+        Assert.Equal((vertical.BufferWi, vertical.BufferHt), (clone.BufferWi, clone.BufferHt));
         Assert.DoesNotContain(a, clone.PropList);
+        Assert.Equal(2, ((PropGroup)clone.MemberList[1].PropOrGroup).MemberList.Count);
 
         horizontal.AddMember(vertical);
         var error = Assert.Throws<Exception>(() => PreviewClass.UpdateGroups(preview.Groups, false));
@@ -404,7 +407,9 @@ public class JobTests
         var second = TestSetup.Matrix("second", 2, 5);
         second.Tag = "Roof";
         var dmx = TestSetup.Matrix("dmx", 1, 5, LORDeviceType.DMX);
-        var preview = TestSetup.Preview(first, second, dmx);
+        var hidden = PropClass.CreatePropHidden("hidden", LORDeviceType.DMX, 1, 0, 1);
+        hidden.TraditionalColors = "White";
+        var preview = TestSetup.Preview(first, second, dmx, hidden);
 
         Assert.Equal(1, preview.SetLorUnitId(second.Id, 3, 0x12));
         preview.GetMaxLorNetwork(out var maxNetwork, out var maxUnit);
@@ -412,6 +417,7 @@ public class JobTests
         Assert.Equal(30, preview.GetLorChannelCount(3, 0x12));
         Assert.Equal(new[] { second }, preview.GetPropsWithTag("roof"));
         Assert.Equal(75, preview.GetPreviewChannels().Count);
+        Assert.Equal(new[] { dmx, hidden }, preview.GetPreviewChannels()["D1.01.1"]);
         Assert.Equal(60, preview.GetPhysicalChannels().Count());
         Assert.Equal("LOR Aux C Unit#12 Circuit#1", PreviewClass.ChannelString2UserString(TextUtils.Channel2String(second.FirstChannel)));
 
