@@ -1053,9 +1053,7 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
     destRows.Clear();
     foreach (var row in sourceRows) //copy MotionRows belonging to the group to be cloned
     {
-      var clone = new MotionRowDefault(null) { Name = row.Name };
-      clone.Subregion.UpdateFrom(row.Subregion);
-      destRows.Add(clone);
+      destRows.Add(row.Clone(true));
     }
   }
 

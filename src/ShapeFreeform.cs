@@ -66,9 +66,8 @@ public abstract class ShapeFreeform : ShapeBase
         SKPoint newPoint;
         if (linePointIndex > 0 && linePointIndex < count)
         {
-            var p0 = FreeformPointsProtected[linePointIndex - 1];
-            var p1 = FreeformPointsProtected[linePointIndex];
-            newPoint = new SKPoint((p0.X + p1.X) / 2, (p0.Y + p1.Y) / 2);
+            newPoint = DotNetShared.MathUtils.Interpolate(FreeformPointsProtected[linePointIndex - 1],
+                FreeformPointsProtected[linePointIndex], 0.5f);
         }
         else if (count > 0)
         {
@@ -318,15 +317,11 @@ public abstract class ShapeFreeform : ShapeBase
 
         if (FreeformPointsProtected.Count == 0)
         {
-            if (pointCount == 1)
-            {
-                FreeformPointsProtected.Add(new SKPoint((start.X + end.X) / 2, (start.Y + end.Y) / 2));
-                return;
-            }
-
+            // A single point sits halfway along the default line.
             for (int i = 0; i < pointCount; i++)
             {
-                FreeformPointsProtected.Add(DotNetShared.MathUtils.Interpolate(start, end, (float)i / (pointCount - 1)));
+                FreeformPointsProtected.Add(DotNetShared.MathUtils.Interpolate(start, end,
+                    pointCount == 1 ? 0.5f : (float)i / (pointCount - 1)));
             }
 
             return;

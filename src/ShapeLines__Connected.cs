@@ -110,6 +110,4 @@ public class ShapeLines__Connected : ShapeFreeform
     }
 
     private static int LinePointsRequired(int numSegments) => numSegments + 1;
-
-    protected override SKPoint ConvertBaseToScreen(SKPoint basePt) => basePt;
 }
