@@ -91,11 +91,17 @@ namespace ZenriVel.Preview
             {
                 var enabled = watcher.EnableRaisingEvents;
                 // Stops raising events while saving so our own write does not trigger a reload;
-                // the earlier enabled state is restored afterwards, not forced on. If Save throws,
-                // raising stays disabled.
+                // the earlier enabled state is restored afterwards, not forced on, even if Save
+                // throws.
                 watcher.EnableRaisingEvents = false;
-                previewsCopy.Save(result);
-                watcher.EnableRaisingEvents = enabled;
+                try
+                {
+                    previewsCopy.Save(result);
+                }
+                finally
+                {
+                    watcher.EnableRaisingEvents = enabled;
+                }
             }
             else
                 previewsCopy.Save(result);

@@ -574,13 +574,15 @@ namespace ZenriVel.Preview
             this.bufferHt = 0;
 
             // Buffer size is already 0 and PropList is empty here, so an empty group has no nodes
-            // and its NodeList is not rebuilt.
+            // and is not visible.
             if (this.memberList.Count == 0)
             {
                 this.boundaryLeft = -1f;
                 this.boundaryRight = 1f;
                 this.boundaryBottom = -1f;
                 this.boundaryTop = 1f;
+                this.isVisible = false;
+                this.NodeList = ImmutableArray<GroupNodeClass>.Empty;
                 return;
             }
 
@@ -633,8 +635,9 @@ namespace ZenriVel.Preview
                         // Wrap-around distance from this populated x to the next; the last one
                         // pairs with the first, so gaps at both row ends are filled together.
                         // Example: width 10, populated 2 and 7: pair (2,7) gives 5, pair (7,2)
-                        // gives (2-7+10)%10 = 5.
-                        int xDiff = (endpoint2x - endpoint1x + width) % width;
+                        // gives (2-7+10-1)%10+1 = 5. A lone populated x pairs with itself and
+                        // gives the whole width.
+                        int xDiff = (endpoint2x - endpoint1x + width - 1) % width + 1;
 
                         for (int xs = 1; xs < xDiff; xs++) // start at 1 because the endpoints have values already
                         {
@@ -673,9 +676,9 @@ namespace ZenriVel.Preview
                         int endpoint1y = populatedYs[i];
                         int endpoint2y = populatedYs[(i + 1) % populatedYs.Count];
                         // Same wrap-around pairing as the VstackHfill pass, along columns.
-                        // Example: height 8, populated 1 and 5: pair (5,1) gives (1-5+8)%8 = 4,
+                        // Example: height 8, populated 1 and 5: pair (5,1) gives (1-5+8-1)%8+1 = 4,
                         // filling 6, 7 and 0.
-                        int yDiff = (endpoint2y - endpoint1y + height) % height;
+                        int yDiff = (endpoint2y - endpoint1y + height - 1) % height + 1;
 
                         for (int ys = 1; ys < yDiff; ys++) // start at 1 because the endpoints have values already
                         {

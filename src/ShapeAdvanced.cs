@@ -107,8 +107,8 @@ public class ShapeAdvanced : ShapeFreeform, IShapeCustom
         if (FreeformPointsProtected.Count > bufferPt)
             FreeformPointsProtected.RemoveRange(bufferPt, FreeformPointsProtected.Count - bufferPt);
         UpdateScreenCoordinates(nodes.Nodes);
-        // One line point per node is the least this shape accepts.
-        minLinePoints = nodes.Nodes.Count;
+        // One line point per screen coordinate is the least this shape accepts.
+        minLinePoints = bufferPt;
     }
 
     public override void PaintShapeDiagram(SKCanvas g, int width, int height)

@@ -150,9 +150,9 @@ public class ShapeArch_Opposing_Strings : ShapeArch
         for (var i = 0; i < nodeCount1; ++i)
         {
             // With 10 nodes, i = 5 maps to node 9 and i = 9 maps to node 5, so screen positions
-            // fill from the far end back.
+            // fill from the far end back; each node's buffer column follows its screen position.
             var num2 = i < num1 ? i : nodeCount1 - 1 - i + num1;
-            nodes.Nodes[i].UpdateBufferPoint(stringStartsLeft ? i : nodeCount1 - i - 1, 0);
+            nodes.Nodes[num2].UpdateBufferPoint(stringStartsLeft ? i : nodeCount1 - i - 1, 0);
             for (var j = 0; j < nodeCount; ++j)
             {
                 var num = numberOfNodes == 1 ? 0.0f : (float)offset / (numberOfNodes - 1);

@@ -115,7 +115,7 @@ public class ShapeSpokes(PropClass prop) : ShapeWithOffset(prop)
 					var ringRadius = .5 * (ringNum + 1) / nodesPerSpoke;
 					// Reverse walks spokes forward from the start angle; otherwise they run
 					// backwards. Both cover one full turn across all spokes.
-					var ringAngle = startAngle + Radians360 * (reverse ? spokeNum : spokes - spokeNum) / spokes;
+					var ringAngle = startAngle + Radians360 * (reverse ? spokeNum : spokes - spokeNum - 1) / spokes;
 					var node = new PropNodeClass(nodeNum, ch, reverse ? spokeNum : spokes - spokeNum - 1, ringNum);
 					nodes.SetChannelsAndAdd(node, ringNum, Prop.ChannelInfo, nodesPerSpoke, evenPerimeter);
 					var x = (float)(ringRadius * Math.Sin(ringAngle));

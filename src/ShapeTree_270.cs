@@ -21,6 +21,6 @@ public class ShapeTree_270 : ShapeWedgeTrees
 		// opposite one.
 		var start = Prop.StartLocation;
 		// The first argument is the wedge angle passed for this three-quarter tree.
-		InitWedgeTree(275, start.EndsWith("Left"), nodes);
+		InitWedgeTree(270, start.EndsWith("Left"), nodes);
 	}
 }

@@ -98,12 +98,12 @@ namespace ZenriVel.Preview
             else
             {
                 string line = tierCount.ToString(CultureInfo.CurrentCulture);
-                float ypos2 = isTop ? ht - font.Size : 2F;
+                float ypos2 = isTop ? ht - font.Size : 2F + font.Size;
                 float width = textPaint.MeasureText(line);
                 g.DrawText(line, xmid - width / 2F, ypos2, textPaint);
                 line = "1";
                 width = textPaint.MeasureText(line);
-                ypos2 = isTop ? 2F : ht - font.Size;
+                ypos2 = isTop ? 2F + font.Size : ht - font.Size;
                 g.DrawText("1", xmid - width / 2F, ypos2, textPaint);
             }
         }

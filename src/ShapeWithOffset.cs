@@ -14,8 +14,7 @@ public abstract class ShapeWithOffset : ShapeBase, IShapeWithOffset
     // cache the rotation sine and cosine
     private double rotationRadians;
     /// <summary>
-    /// Held in a field so the constructor and ScaleBy can skip the 0.001 floor on the property
-    /// setter.
+    /// Held in a field so the constructor can skip the 0.001 floor on the property setter.
     /// </summary>
     private float scaleX;
 
@@ -109,10 +108,9 @@ public abstract class ShapeWithOffset : ShapeBase, IShapeWithOffset
     /// <param name="ratioY">amount to scale in the Y direction</param>
     public override void ScaleBy(double centerX, double centerY, double ratioX, double ratioY)
     {
-        // Assigns the fields directly, so a ratio of 0 can bring the scale below the 0.001 floor
-        // the setters keep.
-        scaleX = (float)(scaleX * ratioX);
-        scaleY = (float)(scaleY * ratioY);
+        // The setters keep the 0.001 floor, so a ratio of 0 or below cannot collapse the shape.
+        ScaleX = (float)(scaleX * ratioX);
+        ScaleY = (float)(scaleY * ratioY);
 
         var ptX = OffsetX - centerX;
         var ptY = OffsetY - centerY;

@@ -45,6 +45,13 @@ public class GroupTests
         });
         Assert.Equal((12, 10), (custom.BufferWi, custom.BufferHt));
         Assert.Equal(new SKPointI(10, 3), PositionOf(custom, bCorner));
+        custom.ResetMembership(Array.Empty<PropGroupMember>());
+        Assert.Equal((0, false), (custom.NodeCount, custom.IsVisible));
+
+        // A one-string member gives rows with one populated cell, which the fill still stretches.
+        var column = TestSetup.Group("column", PropGroupArrangement.VstackHfill, a, TestSetup.Matrix("c", 1, 5));
+        column.UpdateGroup(false);
+        Assert.Equal(4 * 15, column.NodeCount);
 
         var none = TestSetup.Group("none", PropGroupArrangement.None, a, b);
         none.UpdateGroup(false);

@@ -90,6 +90,19 @@ public class JobTests
         var matrix = TestSetup.Matrix("m", 4, 10);
         Assert.Equal((40, 4, 10, 10), (matrix.NodeCount, matrix.BufferWi, matrix.BufferHt, matrix.ShapeObject.NodesPerString[0]));
         Assert.Equal(40, matrix.TotalBulbs);
+
+        var advanced = new PropClass(null) { Name = "adv", StringType = PropStringType.RGB, ShapeName = "Advanced", DeviceType = LORDeviceType.LOR };
+        ((IShapeCustom)advanced.ShapeObject).CustomGrid.SetGrid("1,1,2;0,2,1");
+        advanced.Init();
+        Assert.Equal((2, 5), (advanced.NodeCount, ((ShapeFreeform)advanced.ShapeObject).MinLinePoints));
+
+        var arch = TestSetup.Prop("arch", "Arch Opposing Strings", PropStringType.RGB, LORDeviceType.LOR, 2, 3);
+        Assert.Equal(Enumerable.Range(0, 6), arch.NodeList.OrderBy(n => n.ScreenCoords[0].ScreenX).Select(n => n.BufferX));
+
+        // Four strands over 270 degrees: the first two stand at -135 and -67.5 degrees.
+        var tree = TestSetup.Prop("tree", "Tree 270", PropStringType.RGB, LORDeviceType.LOR, 4, 10);
+        var bottomX = tree.NodeList.Where(n => n.BufferY == 0).OrderBy(n => n.BufferX).Select(n => n.ScreenCoords[0].ScreenX).ToArray();
+        Assert.Equal(Math.Sin(-0.75 * Math.PI) / Math.Sin(-0.375 * Math.PI), bottomX[0] / bottomX[1], 3);
     }
 
     [Fact]
@@ -130,6 +143,10 @@ public class JobTests
         prop.ScaleBy(prop.CenterX, prop.CenterY, 2, 1);
         Assert.True(prop.HasScaled);
         Assert.Equal((right - left) * 2, prop.BoundaryWidth, 4);
+        var flat = TestSetup.Matrix("f", 2, 5);
+        flat.ScaleBy(0, 0, 0, 0);
+        flat.ScaleBy(0, 0, 1000, 1000);
+        Assert.True(flat.BoundaryWidth > 0);
 
         prop.RotateBy(prop.CenterX, prop.CenterY, Math.PI / 2);
         Assert.Equal((right - left) * 2, prop.BoundaryHeight, 3);
