@@ -178,10 +178,10 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
         exportCount++;
       }
 
-      var groups = PropOrGroupBase.DistinctGroups(selectedItems);
-      for (var i = 0; i < groups.Length; i++)
+      var selectedGroups = PropOrGroupBase.DistinctGroups(selectedItems);
+      for (var i = 0; i < selectedGroups.Length; i++)
       {
-        groups[i].WriteXml(writer, Groups.XmlTag, PropGroup.XmlProperties, result);
+        selectedGroups[i].WriteXml(writer, Groups.XmlTag, PropGroup.XmlProperties, result);
         exportCount++;
       }
 
@@ -225,7 +225,7 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
   [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
   public void RenumberChannels(IEnumerable<PropClass> propList, ChannelStruct firstChannel, int maxChannel, bool separateId)
   {
-    var groups = new List<PropGroup>();
+    var parentGroups = new List<PropGroup>();
 
     foreach (var prop in propList)
     {
@@ -233,12 +233,12 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
       // Each prop starts at the channel just after the one before it, so the order of propList
       // decides the channel assignment. maxChannel is passed on to each prop unchanged.
       firstChannel = prop.NextAvailableChannel();
-      groups.AddRange(GetParentGroups(prop));
+      parentGroups.AddRange(GetParentGroups(prop));
     }
 
     // Parent groups are collected across all props and de-duplicated, so a group shared by several
     // renumbered props is updated once. Group events fire here.
-    UpdateGroups(groups.Distinct().ToList(), true);
+    UpdateGroups(parentGroups.Distinct().ToList(), true);
   }
 
   #endregion
@@ -291,7 +291,7 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
     // updated already, then removes it from the list. The count of passes is capped at the
     // starting count, since each pass that makes progress removes at least one group. Anything
     // left after that cap is part of a cycle or depends on one.
-    for (int X = 0, Count = fullList.Count; fullList.Count > 0 && X < Count; X++)
+    for (int pass = 0, maxPasses = fullList.Count; fullList.Count > 0 && pass < maxPasses; pass++)
     {
       foreach (var groupClass in fullList.ToArray())
       {
@@ -369,7 +369,7 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
 
   #endregion
 
-  #region Initalization
+  #region Initialization
 
   public override void Init()
   {
@@ -799,34 +799,34 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
             case LORDeviceType.LorNetwork:
               // LOR network 0 is labelled " Regular". The leading space appears to be deliberate.
               entry.Network = channel.LorNetwork == 0 ? " Regular" : NetworkPreferences.Instance.GetLorNetName(channel.LorNetwork);
-              var tmpName = $"Unit {channel.StartUnitUniv:X2} Ch {channel.StartCircuit,3}";
+              var rangeStart = $"Unit {channel.StartUnitUniv:X2} Ch {channel.StartCircuit,3}";
               if (channel.StartUnitUniv != channel.EndUnitUniv)
               {
-                entry.ChannelRange = tmpName + $" - Unit {channel.EndUnitUniv:X2} Ch {channel.EndCircuit}";
+                entry.ChannelRange = rangeStart + $" - Unit {channel.EndUnitUniv:X2} Ch {channel.EndCircuit}";
               }
               else if (channel.StartCircuit != channel.EndCircuit)
               {
-                entry.ChannelRange = tmpName + " - " + channel.EndCircuit;
+                entry.ChannelRange = rangeStart + " - " + channel.EndCircuit;
               }
               else
               {
-                entry.ChannelRange = tmpName;
+                entry.ChannelRange = rangeStart;
               }
               break;
             case LORDeviceType.E131:
               entry.Network = "Universe";
-              tmpName = $"Univ {channel.StartUnitUniv,3} Ch {channel.StartCircuit,3}";
+              rangeStart = $"Univ {channel.StartUnitUniv,3} Ch {channel.StartCircuit,3}";
               if (channel.StartUnitUniv != channel.EndUnitUniv)
               {
-                entry.ChannelRange = tmpName + $" - Univ {channel.EndUnitUniv,3} Ch {channel.EndCircuit}";
+                entry.ChannelRange = rangeStart + $" - Univ {channel.EndUnitUniv,3} Ch {channel.EndCircuit}";
               }
               else if (channel.StartCircuit != channel.EndCircuit)
               {
-                entry.ChannelRange = tmpName + " - " + channel.EndCircuit;
+                entry.ChannelRange = rangeStart + " - " + channel.EndCircuit;
               }
               else
               {
-                entry.ChannelRange = tmpName;
+                entry.ChannelRange = rangeStart;
               }
               break;
           }
@@ -912,9 +912,7 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
             line.Add(nodeChannel);
           }
 
-          var rowString = string.Join(",", line);
-
-          gridLines.Add(rowString);
+          gridLines.Add(string.Join(",", line));
         }
 
 
@@ -1029,11 +1027,11 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
           copyDict.Add(memberId, newProp);
           members.Add(new PropGroupMember(newProp, member.Orientation, member.Top, member.Left));
         }
-        else if (member.PropOrGroup is PropGroup clonedGroup)
+        else if (member.PropOrGroup is PropGroup memberGroup)
         {
           // Nested groups are cloned recursively. A cycle in the groups would recurse without
           // limit, because the id is added only after the recursive call returns.
-          var newGroup = CloneGroup(clonedGroup, clonedGroup.Name, copyDict);
+          var newGroup = CloneGroup(memberGroup, memberGroup.Name, copyDict);
           copyDict.Add(memberId, newGroup);
           members.Add(new PropGroupMember(newGroup, member.Orientation, member.Top, member.Left));
         }
@@ -1132,11 +1130,11 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
     // area of unmarked grid cells
 
     // Adapted from https://www.geeksforgeeks.org/maximum-size-rectangle-binary-sub-matrix-1s/
-    var temp = new int[granularity];
+    var histogram = new int[granularity];
 
     // initialize max area
     var maxArea = new HistogramArea();
-    var maxHeight = 0;
+    var maxRow = 0;
 
     // Calculates area for each row and tracks the maximum
     for (var i = 0; i < granularity; i++)
@@ -1146,34 +1144,33 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
         // Reset the histogram if we are on a prop
         if (boolPoints[i, j])
         {
-          // temp[j] holds how many unmarked cells are stacked in column j up to row i. A marked
-          // cell breaks the run, so the histogram bar drops back to zero.
-          temp[j] = 0;
+          // histogram[j] holds how many unmarked cells are stacked in column j up to row i. A
+          // marked cell breaks the run, so the histogram bar drops back to zero.
+          histogram[j] = 0;
         }
         else
         {
           // Update the histogram
-          temp[j]++;
+          histogram[j]++;
         }
       }
 
-      var tmpArea = LargestRectangularAreaInHistogram(temp);
-      // Strictly greater, so when areas tie the earliest row wins. maxHeight records the row where
-      // the winning rectangle ends, not a height.
-      if (tmpArea.Area > maxArea.Area)
+      var rowArea = LargestRectangularAreaInHistogram(histogram);
+      // Strictly greater, so when areas tie the earliest row wins. maxRow records the row where
+      // the winning rectangle ends.
+      if (rowArea.Area > maxArea.Area)
       {
-        maxHeight = i;
-        maxArea = tmpArea;
+        maxRow = i;
+        maxArea = rowArea;
       }
     }
 
-    // Converts grid cells back to preview units. The rectangle covers rows (maxHeight + 1 -
-    // Height) to maxHeight, and dividing by midPoint and subtracting 1 undoes the mapping.
+    // Converts grid cells back to preview units. The rectangle covers rows (maxRow + 1 -
+    // Height) to maxRow, and dividing by midPoint and subtracting 1 undoes the mapping.
     // Example: Left 10, Width 5 at granularity 50 gives left -0.6 and width 0.2.
-    var top1 = maxHeight + 1;
-    var topf = top1 - maxArea.Height;  // top of the boundary
+    var firstRow = maxRow + 1 - maxArea.Height;  // top of the boundary
     var left = maxArea.Left / midPoint - 1;
-    var btmf = topf / midPoint - 1;
+    var bottom = firstRow / midPoint - 1;
 
     var width = maxArea.Width / midPoint;
     var height = maxArea.Height / midPoint;
@@ -1181,61 +1178,61 @@ public class PreviewClass : SharedObjectBase, IComparable<PreviewClass>
     // SKRect takes (left, top, right, bottom). Here "top" gets the larger y and "bottom" the
     // smaller, because preview y grows upward. Callers depend on that ordering. With no empty
     // cell, all sizes are zero and the rect is degenerate.
-    return new SKRect(left, btmf + height, left + width, btmf);
+    return new SKRect(left, bottom + height, left + width, bottom);
   }
 
   // https://www.geeksforgeeks.org/largest-rectangle-under-histogram/
   [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
   private static HistogramArea LargestRectangularAreaInHistogram(int[] hist)
   {
-    var s = new Stack<int>();
+    var stack = new Stack<int>();
 
-    var mxArea = new HistogramArea();
+    var maxArea = new HistogramArea();
 
     var idx = 0;
     while (idx < hist.Length)
     {
       // idx only advances on a push, so a lower bar is compared again after each pop until it can
       // be pushed.
-      if (s.Count == 0 || hist[s.Peek()] <= hist[idx])
+      if (stack.Count == 0 || hist[stack.Peek()] <= hist[idx])
       {
-        s.Push(idx++);
+        stack.Push(idx++);
       }
       else
       {
-        var top = s.Pop();
-        var left = s.Count == 0 ? 0 : s.Peek() + 1;
+        var top = stack.Pop();
+        var left = stack.Count == 0 ? 0 : stack.Peek() + 1;
         // If the stack is empty after the pop, the popped bar was the lowest so far and spans from
         // 0 to idx, so its width is idx.
-        var width = s.Count == 0 ? idx : idx - left;
+        var width = stack.Count == 0 ? idx : idx - left;
         var height = hist[top];
         var area = height * width;
 
         // Strictly less, so the first rectangle of maximal area is kept. An all-zero histogram
         // returns the default area of zero.
-        if (mxArea.Area < area)
+        if (maxArea.Area < area)
         {
-          mxArea = new HistogramArea(left, width, height);
+          maxArea = new HistogramArea(left, width, height);
         }
       }
     }
 
     // Now pop the remaining bars from stack and calculate area
-    while (s.Count > 0)
+    while (stack.Count > 0)
     {
-      var top = s.Pop();
-      var left = s.Count == 0 ? 0 : s.Peek() + 1;
-      var width = s.Count == 0 ? idx : idx - left;
+      var top = stack.Pop();
+      var left = stack.Count == 0 ? 0 : stack.Peek() + 1;
+      var width = stack.Count == 0 ? idx : idx - left;
       var height = hist[top];
       var area = height * width;
 
-      if (mxArea.Area < area)
+      if (maxArea.Area < area)
       {
-        mxArea = new HistogramArea(left, width, height);
+        maxArea = new HistogramArea(left, width, height);
       }
     }
 
-    return mxArea;
+    return maxArea;
   }
 
   /// <summary>

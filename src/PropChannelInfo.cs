@@ -123,14 +123,14 @@ namespace ZenriVel.Preview
             }
             // Number base passed to each item: 16 for LOR, where units are written in hex, and 10
             // otherwise.
-            int numStringNumbers = DeviceType == LORDeviceType.LOR ? 0x10 : 0x0A;
+            int numberBase = DeviceType == LORDeviceType.LOR ? 0x10 : 0x0A;
             foreach (string item in channelGrid.Split(';'))
             {
                 string[] settings = item.Split(',');
                 // Entries with fewer than four comma-separated fields are skipped silently.
                 if (settings.Length < 4)
                     continue;
-                ChannelList.Add(new ChannelGridItem(settings, numStringNumbers));
+                ChannelList.Add(new ChannelGridItem(settings, numberBase));
             }
             ChannelGridFormat = ChannelGridFormats.EntryPerString;
             // Treated as per-channel only when the count matches exactly. For example, 3 strings
@@ -151,9 +151,9 @@ namespace ZenriVel.Preview
                     for (int idx = 0; idx < ChannelList.Count; idx++)
                     {
                         ChannelGridItem item = ChannelList[idx];
-                        int UnitId = item.StartUnitUniv;
+                        int unitId = item.StartUnitUniv;
                         // LOR unit ids must be between 1 and 0xF0 (240).
-                        if (UnitId < 1 || UnitId > 0xF0)
+                        if (unitId < 1 || unitId > 0xF0)
                             return $"Invalid LOR unit id on row {idx + 1}";
                         int startChannel = item.StartCircuit;
                         if (startChannel < 1 || startChannel > 512)

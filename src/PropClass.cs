@@ -894,20 +894,19 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
                     {
                         var stringNum = node.StringNum + 1;
                         // String numbers shown are one-based, so string 1 is odd and gets blue.
-                        var bgColorMismatch = stringNum % 2 == 1 ? "#ADD8E6" : "#90EE90"; // odd strings light blue, even green
+                        var bgColor = stringNum % 2 == 1 ? "#ADD8E6" : "#90EE90"; // odd strings light blue, even green
                         var chanInfo = string.Empty;
                         if (node.ChannelCount > 0)
                         {
-                            var deviceInfo = DeviceType switch
+                            chanInfo = DeviceType switch
                             {
                                 LORDeviceType.NormalLOR => $"<br />u{node.Channels[0].UnitNumber:X2}c{node.Channels[0].Circuit}",
                                 LORDeviceType.DMX => $"<br />u{node.Channels[0].NetworkNumber}c{node.Channels[0].Circuit}",
                                 LORDeviceType.None => "<br />undet",
                                 _ => "<br />" + DeviceType
                             };
-                            chanInfo = deviceInfo;
                         }
-                        sb.AppendFormat("<td bgcolor='" + bgColorMismatch + "'>n{0}s{1}{2}</td>", node.PixelNumber, stringNum, chanInfo);
+                        sb.AppendFormat("<td bgcolor='" + bgColor + "'>n{0}s{1}{2}</td>", node.PixelNumber, stringNum, chanInfo);
                     }
                 }
                 sb.AppendLine("</tr>");
@@ -963,15 +962,15 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
     // list of all network numbers 
     public IEnumerable<int> GetAllNetworkNumbers()
     {
-        List<int> tempList = new();
+        List<int> networkNumbers = new();
         foreach (var node in NodeList)
         {
             foreach (var chan in node.Channels)
             {
-                tempList.Add(chan.NetworkNumber);
+                networkNumbers.Add(chan.NetworkNumber);
             }
         }
-        return tempList.Distinct();
+        return networkNumbers.Distinct();
     }
 
     public int GetParm(int parmIndex) => ShapeObject?.GetParmValue(parmIndex) ?? 0;
@@ -1514,8 +1513,8 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
         }
 
         var shapeName = reader.GetAttribute("ShapeName");
-        var oldShapeName = reader.GetAttribute("ShapeType");
-        var oldShapeName2 = reader.GetAttribute("Shape");
+        var oldShapeType = reader.GetAttribute("ShapeType");
+        var oldShape = reader.GetAttribute("Shape");
 
         // ShapeName wins; the older ShapeType attribute is honored only when it is "Custom", and
         // then the older Shape attribute.
@@ -1523,13 +1522,13 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
         {
             ShapeName = shapeName;
         }
-        else if (!string.IsNullOrEmpty(oldShapeName) && oldShapeName == "Custom")
+        else if (!string.IsNullOrEmpty(oldShapeType) && oldShapeType == "Custom")
         {
-            ShapeName = oldShapeName;
+            ShapeName = oldShapeType;
         }
-        else if (!string.IsNullOrEmpty(oldShapeName2))
+        else if (!string.IsNullOrEmpty(oldShape))
         {
-            ShapeName = oldShapeName2;
+            ShapeName = oldShape;
         }
 
         // With no shape named on the element, child elements are scanned for a shape tag, motion
@@ -1816,14 +1815,14 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
         // When createNameForSingleNode is false, a prop with a single node gets no position part,
         // only a possible color name.
         var noChannelDescForSingleNode = createNameForSingleNode ? 0 : 1;
-        List<string> sb = new();
+        List<string> nameParts = new();
 
         // A stored alias for the node's buffer cell replaces the generated position name.
         if (NodeCount > noChannelDescForSingleNode)
         {
             if (this.TryGetChannelAlias(node.BufferX, node.BufferY, out var channelAlias))
             {
-                sb.Add(channelAlias);
+                nameParts.Add(channelAlias);
             }
             else
             {
@@ -1840,7 +1839,7 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
                         // 120 columns gives 3 digits, so column 7 prints as "c007".
                         var chars = (int)Math.Log10(dim) + 1;
                         var formatStr = new string('0', chars);
-                        sb.Add(StringLabel + " " + (node.StringNum + 1).ToString(formatStr));
+                        nameParts.Add(StringLabel + " " + (node.StringNum + 1).ToString(formatStr));
                     }
                 }
                 else
@@ -1849,14 +1848,14 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
                     {
                         var chars = (int)Math.Log10(BufferHt) + 1;
                         var formatStr = new string('0', chars);
-                        sb.Add("r" + (node.BufferY + 1).ToString(formatStr));
+                        nameParts.Add("r" + (node.BufferY + 1).ToString(formatStr));
                     }
 
                     if (BufferWi > 1)
                     {
                         var chars = (int)Math.Log10(BufferWi) + 1;
                         var formatStr = new string('0', chars);
-                        sb.Add("c" + (node.BufferX + 1).ToString(formatStr));
+                        nameParts.Add("c" + (node.BufferX + 1).ToString(formatStr));
                     }
                 }
             }
@@ -1867,10 +1866,10 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
         if (StringType == PropStringType.Traditional && TraditionalType == PropTraditionalType.Channel_per_color 
             && channelIndex < TraditionalColorList.Count && TraditionalColorList.Count > 1)
         {
-            sb.Add(TraditionalColorList[channelIndex].Name);
+            nameParts.Add(TraditionalColorList[channelIndex].Name);
         }
 
-        return sb.Count <= 0 ? string.Empty : string.Join(" ", sb.ToArray());
+        return nameParts.Count <= 0 ? string.Empty : string.Join(" ", nameParts.ToArray());
     }
 
     // use the string node counts to determine what should be in the prop channel grid from this prop

@@ -348,26 +348,26 @@ namespace ZenriVel.Preview
                         for (int w = 0; w < this.BufferWi; w++)
                         {
                             // If two nodes share a cell, GetBufferMap keeps the later one.
-                            GroupNodeClass? toChange = bufferMap[w, rowNum];
-                            if (toChange == null)
+                            GroupNodeClass? cellNode = bufferMap[w, rowNum];
+                            if (cellNode == null)
                             {
                                 sb.AppendLine(emptyCell);
                             }
                             else
                             {
-                                PropNodeClass propNode = toChange.PropNode;
+                                PropNodeClass propNode = cellNode.PropNode;
                                 int sNum = propNode.StringNum + 1;
                                 // The prop index picks a background color and cycles through
                                 // LayoutColors. A node whose prop is not in PropList is shown red.
-                                int color = PropList.IndexOf(toChange.Prop);
-                                if (color >= 0)
+                                int propIndex = PropList.IndexOf(cellNode.Prop);
+                                if (propIndex >= 0)
                                 {
-                                    int bgNum = color % LayoutColors.Length;
+                                    int bgNum = propIndex % LayoutColors.Length;
                                     string bgColor = LayoutColors[bgNum];
                                     string unitCircuit = String.Empty;
                                     if (propNode.ChannelCount > 0)
                                     {
-                                        if (toChange.Prop.DeviceType == LORDeviceType.LOR)
+                                        if (cellNode.Prop.DeviceType == LORDeviceType.LOR)
                                         {
                                             // USB cable
                                             unitCircuit = "<br>u" + propNode.Channels[0].UnitNumber.ToString("X2") + "c" + propNode.Channels[0].Circuit.ToString();
@@ -644,11 +644,11 @@ namespace ZenriVel.Preview
                             int affectedX = (endpoint1x + xs) % width;
                             // choose the value from the nearer endpoint
                             int endpoint = Math.Abs(endpoint1x-affectedX) <= Math.Abs(endpoint2x-affectedX) ? endpoint1x : endpoint2x;
-                            GroupNodeClass mapping = map[endpoint, y]!;
+                            GroupNodeClass endpointNode = map[endpoint, y]!;
                             // Filled cells are appended to nodeList, not written into map, so
                             // every pass reads only the original populated cells and never its own
                             // fills.
-                            nodeList.Add(new GroupNodeClass(mapping.Prop, mapping.PropNode, affectedX, y)); // add it with its own x/position but the endpoint's value
+                            nodeList.Add(new GroupNodeClass(endpointNode.Prop, endpointNode.PropNode, affectedX, y)); // add it with its own x/position but the endpoint's value
                         }
                     }
                 }
@@ -685,10 +685,10 @@ namespace ZenriVel.Preview
                             int affectedY = (endpoint1y + ys) % height;
                             // choose the value from the nearer endpoint
                             int endpoint = Math.Abs(endpoint1y - affectedY) <= Math.Abs(endpoint2y - affectedY) ? endpoint1y : endpoint2y;
-                            GroupNodeClass mapping = map[x, endpoint]!;
+                            GroupNodeClass endpointNode = map[x, endpoint]!;
                             // Appended to nodeList, not to map, so later columns and pairs read
                             // only the original cells.
-                            nodeList.Add(new GroupNodeClass(mapping.Prop, mapping.PropNode, x, affectedY)); // add it with its own y/position but the endpoint's value
+                            nodeList.Add(new GroupNodeClass(endpointNode.Prop, endpointNode.PropNode, x, affectedY)); // add it with its own y/position but the endpoint's value
                         }
                     }
                 }

@@ -92,8 +92,8 @@ namespace ZenriVel.Preview
 								// Mirrors across the prop width; the -1 keeps the result
 								// zero-based, so with BufferWi 10, X 0 maps to 9 and X 9 maps to
 								// 0.
-								var newNode = new SKPointI((prop.BufferWi - 1) - bufferPt.X, bufferPt.Y);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								var newPoint = new SKPointI((prop.BufferWi - 1) - bufferPt.X, bufferPt.Y);
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);
@@ -108,8 +108,8 @@ namespace ZenriVel.Preview
 							foreach (var bufferPt in node.BufferPoints)
 							{
 								// Mirrors across the prop height; with BufferHt 5, Y 1 maps to 3.
-								var newNode = new SKPointI(bufferPt.X, (prop.BufferHt - 1) - bufferPt.Y);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								var newPoint = new SKPointI(bufferPt.X, (prop.BufferHt - 1) - bufferPt.Y);
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);
@@ -125,10 +125,10 @@ namespace ZenriVel.Preview
 							{
 								// Both axes mirrored, which equals a half turn; with a 10x5
 								// buffer, point (2,1) maps to (7,3).
-								var newNode = new SKPointI(
+								var newPoint = new SKPointI(
 									(prop.BufferWi - 1) - bufferPt.X,
 									(prop.BufferHt - 1) - bufferPt.Y);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);
@@ -145,8 +145,8 @@ namespace ZenriVel.Preview
 								// The new X comes from the old Y and the new Y from the old X,
 								// which is why BufferWi and BufferHt swap for this orientation;
 								// with BufferHt 5, point (2,1) maps to (3,2).
-								var newNode = new SKPointI((prop.BufferHt - 1) - bufferPt.Y, bufferPt.X);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								var newPoint = new SKPointI((prop.BufferHt - 1) - bufferPt.Y, bufferPt.X);
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);
@@ -163,8 +163,8 @@ namespace ZenriVel.Preview
 								// Counterpart of rotate_left: new X is the old Y and new Y counts
 								// down from the old width; with BufferWi 10, point (2,1) maps to
 								// (1,7).
-								var newNode = new SKPointI(bufferPt.Y, (prop.BufferWi - 1) - bufferPt.X);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								var newPoint = new SKPointI(bufferPt.Y, (prop.BufferWi - 1) - bufferPt.X);
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);
@@ -207,8 +207,8 @@ namespace ZenriVel.Preview
 							var newGroupNode = new GroupNodeClass(node.Prop, node.PropNode);
 							foreach (var bufferPt in node.BufferPoints)
 							{
-								var newNode = new SKPointI((group.BufferWi - 1) - bufferPt.X, bufferPt.Y);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								var newPoint = new SKPointI((group.BufferWi - 1) - bufferPt.X, bufferPt.Y);
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);
@@ -222,8 +222,8 @@ namespace ZenriVel.Preview
 							var newGroupNode = new GroupNodeClass(node.Prop, node.PropNode);
 							foreach (var bufferPt in node.BufferPoints)
 							{
-								var newNode = new SKPointI(bufferPt.X, (group.BufferHt - 1) - bufferPt.Y);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								var newPoint = new SKPointI(bufferPt.X, (group.BufferHt - 1) - bufferPt.Y);
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);
@@ -237,10 +237,10 @@ namespace ZenriVel.Preview
 							var newGroupNode = new GroupNodeClass(node.Prop, node.PropNode);
 							foreach (var bufferPt in node.BufferPoints)
 							{
-								var newNode = new SKPointI(
+								var newPoint = new SKPointI(
 									(group.BufferWi - 1) - bufferPt.X,
 									(group.BufferHt - 1) - bufferPt.Y);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);
@@ -254,8 +254,8 @@ namespace ZenriVel.Preview
 							var newGroupNode = new GroupNodeClass(node.Prop, node.PropNode);
 							foreach (var bufferPt in node.BufferPoints)
 							{
-								var newNode = new SKPointI((group.BufferHt - 1) - bufferPt.Y, bufferPt.X);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								var newPoint = new SKPointI((group.BufferHt - 1) - bufferPt.Y, bufferPt.X);
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);
@@ -269,8 +269,8 @@ namespace ZenriVel.Preview
 							var newGroupNode = new GroupNodeClass(node.Prop, node.PropNode);
 							foreach (var bufferPt in node.BufferPoints)
 							{
-								var newNode = new SKPointI(bufferPt.Y, (group.BufferWi - 1) - bufferPt.X);
-								newGroupNode.BufferPoints.Add(offsetFunc(newNode));
+								var newPoint = new SKPointI(bufferPt.Y, (group.BufferWi - 1) - bufferPt.X);
+								newGroupNode.BufferPoints.Add(offsetFunc(newPoint));
 							}
 
 							groupNodes.Add(newGroupNode);

@@ -176,7 +176,7 @@ namespace ZenriVel.Preview
 
 							// Now get the starting channel number once we
 							// adjust for the node string number
-							int temp = channelInfo.GetStartChannel(this.StringNum) + (nodeNum * channelsPerNode);
+							int runningChannel = channelInfo.GetStartChannel(this.StringNum) + (nodeNum * channelsPerNode);
 
 							// Loop on resetting each channel
 							switch (channelInfo.DeviceType)
@@ -184,20 +184,20 @@ namespace ZenriVel.Preview
 								case LORDeviceType.LOR:
 									// Builds a zero-based running channel number across units so
 									// overflow rolls into the next unit; with MaxChannels 16, unit
-									// 2, start 15 and node 0, temp is 30, giving unit 2 circuit
+									// 2, start 15 and node 0, runningChannel is 30, giving unit 2 circuit
 									// 15.
-									temp += ((unitId - 1) * channelInfo.MaxChannels) - 1;
+									runningChannel += ((unitId - 1) * channelInfo.MaxChannels) - 1;
 									for (i = 0; i < channelsPerNode; i++)
 									{
 										this.SetChannel(
 											i,
 											channelInfo.DeviceType,
 											network,
-											(byte)((temp / channelInfo.MaxChannels) + 1),
-											(temp % channelInfo.MaxChannels) + 1);
+											(byte)((runningChannel / channelInfo.MaxChannels) + 1),
+											(runningChannel % channelInfo.MaxChannels) + 1);
 										// Each channel of the node takes the next circuit, moving
 										// to the next unit after MaxChannels.
-										++temp;
+										++runningChannel;
 									}
 
 									break;
@@ -206,16 +206,16 @@ namespace ZenriVel.Preview
 
 									// done so adjust channels for network (which is how DMX sees the starting channel
 									// here)
-									temp += ((network - 1) * channelInfo.MaxChannels) - 1;
+									runningChannel += ((network - 1) * channelInfo.MaxChannels) - 1;
 									for (i = 0; i < channelsPerNode; i++)
 									{
 										this.SetChannel(
 											i,
 											channelInfo.DeviceType,
-											(temp / channelInfo.MaxChannels) + 1,
+											(runningChannel / channelInfo.MaxChannels) + 1,
 											1,
-											(temp % channelInfo.MaxChannels) + 1);
-										++temp;
+											(runningChannel % channelInfo.MaxChannels) + 1);
+										++runningChannel;
 									}
 
 									break;

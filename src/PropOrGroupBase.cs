@@ -268,18 +268,18 @@ namespace ZenriVel.Preview
 
 			// Boxes narrower than 0.06 are widened evenly to 0.06 so thin or zero-width elements
 			// can still be hit; a width of 0.02 grows by 0.02 on each side.
-			var tempval = 0.06 - (xmax - xmin);
-			if (tempval > 0)
+			var shortfall = 0.06 - (xmax - xmin);
+			if (shortfall > 0)
 			{
-				xmin -= tempval / 2;
-				xmax += tempval / 2;
+				xmin -= shortfall / 2;
+				xmax += shortfall / 2;
 			}
 
-			tempval = 0.06 - (ymax - ymin);
-			if (tempval > 0)
+			shortfall = 0.06 - (ymax - ymin);
+			if (shortfall > 0)
 			{
-				ymin -= tempval / 2;
-				ymax += tempval / 2;
+				ymin -= shortfall / 2;
+				ymax += shortfall / 2;
 			}
 
 			// The edges count as inside.

@@ -40,64 +40,64 @@ public class StringSummaryEntry
     /// </summary>
     public string PropName
     {
-        get => data[0];
-        private init => data[0] = value;
+        get => data[PropNameColumn];
+        private init => data[PropNameColumn] = value;
     }
 
     public string ItemNumber
     {
-        get => data[1];
-        set => data[1] = value;
+        get => data[ItemNumberColumn];
+        set => data[ItemNumberColumn] = value;
     }
 
     public string StringDescription
     {
-        get => data[2];
-        private init => data[2] = value;
+        get => data[StringDescriptionColumn];
+        private init => data[StringDescriptionColumn] = value;
     }
 
     public string BulbShape
     {
-        get => data[3];
-        set => data[3] = value;
+        get => data[BulbShapeColumn];
+        set => data[BulbShapeColumn] = value;
     }
 
     public bool MasterDimmable
     {
         // Stored as text, so it sorts as "False"/"True" alongside the other columns.
-        get => Convert.ToBoolean(data[4]);
-        private init => data[4] = value.ToString();
+        get => Convert.ToBoolean(data[MasterDimmableColumn]);
+        private init => data[MasterDimmableColumn] = value.ToString();
     }
 
     public string DimmingCurve
     {
-        get => data[5];
-        private init => data[5] = value;
+        get => data[DimmingCurveColumn];
+        private init => data[DimmingCurveColumn] = value;
     }
 
 
     public string DeviceType
     {
-        get => data[6];
-        private init => data[6] = value;
+        get => data[DeviceTypeColumn];
+        private init => data[DeviceTypeColumn] = value;
     }
 
     public string Network
     {
-        get => data[7];
-        set => data[7] = value;
+        get => data[NetworkColumn];
+        set => data[NetworkColumn] = value;
     }
 
     public string ChannelRange
     {
-        get => data[8];
-        set => data[8] = value;
+        get => data[ChannelRangeColumn];
+        set => data[ChannelRangeColumn] = value;
     }
 
     public string Color
     {
-        get => data[9];
-        set => data[9] = value;
+        get => data[ColorColumn];
+        set => data[ColorColumn] = value;
     }
 
     public string MasterProp

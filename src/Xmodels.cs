@@ -33,7 +33,7 @@ public static class Xmodels {
 	private static PropClass ImportXlightsPolyLineModel(XElement root, int motionRowLimit) {
 		var nameAttr = root.Attribute("name");
 		var parm2Attr = root.Attribute("parm2"); /* Nodes */
-		var points = root.Attribute("NumPoints");
+		var pointsAttr = root.Attribute("NumPoints");
 		var pointData = root.Attribute("PointData");
 		var dirAttr = root.Attribute("Dir");
 
@@ -46,7 +46,7 @@ public static class Xmodels {
 		}
 
 		// A polyline needs at least two points; the segment count set below is pointCt-1.
-		if (points == null || !int.TryParse(points.Value, out var pointCt) || pointCt < 2) {
+		if (pointsAttr == null || !int.TryParse(pointsAttr.Value, out var pointCt) || pointCt < 2) {
 			throw new InvalidDataException("Number of points not specified or invalid");
 		}
 
@@ -71,14 +71,14 @@ public static class Xmodels {
 			lineConnected.SetParmIntValue(1, nodes);
 
 			var pointStrings = pointData.Value.Split(',');
-			// Each point takes yOffset entries; with 3 points and 9 values the step is 3, and the
-			// first two entries of each group are read as x and y.
-			var yOffset = pointStrings.Length / pointCt;
+			// Each point takes valuesPerPoint entries; with 3 points and 9 values the step is 3, and
+			// the first two entries of each group are read as x and y.
+			var valuesPerPoint = pointStrings.Length / pointCt;
 			if (pointStrings.Length % pointCt != 0) {
 				throw new InvalidDataException("Data length not divisible by number of points");
 			}
 
-			for (var i = 0; i < pointStrings.Length;i += yOffset) {
+			for (var i = 0; i < pointStrings.Length;i += valuesPerPoint) {
 				// Groups whose x or y fails to parse are dropped rather than rejected.
 				if (float.TryParse(pointStrings[i], NumberStyles.Any, CultureInfo.InvariantCulture, out var x) &&
 				    float.TryParse(pointStrings[i + 1], NumberStyles.Any, CultureInfo.InvariantCulture, out var y)) {
@@ -139,8 +139,7 @@ public static class Xmodels {
 			shapeSphere.SetParmIntValue(1, nodesPerString);
 			// The file stores strands per string one higher than the shape parameter, so 4 becomes
 			// 3.
-			var finalStrands = strandsPerString - 1;
-			shapeSphere.SetParmIntValue(2, finalStrands);
+			shapeSphere.SetParmIntValue(2, strandsPerString - 1);
 			prop.Init();
 		}
 
@@ -258,8 +257,8 @@ public static class Xmodels {
 
 			// L on a Top start gives CCW and on a Bottom start gives CW; the direction flips with
 			// the start side.
-			var ccw = dirAttr is { Value: "L" } ^ start == "Top" ? "CW" : "CCW";
-			prop.StartLocation = $"{start}-{ccw}";
+			var dir = dirAttr is { Value: "L" } ^ start == "Top" ? "CW" : "CCW";
+			prop.StartLocation = $"{start}-{dir}";
 		}
 
 		if (prop.ShapeObject is ShapeStars_Nested starsNested) {
@@ -346,12 +345,12 @@ public static class Xmodels {
 			return;
 		}
 
-		var clLenNoAdorn = stringTypeAttr.Value.Substring(0, stringTypeAttr.Value.Length - nodeAdorn.Length);
+		var colorOrderPrefix = stringTypeAttr.Value.Substring(0, stringTypeAttr.Value.Length - nodeAdorn.Length);
 
-		foreach (var strType in ColorUtils.RGBColorOrderChoices) {
-			if (strType.StartsWith(clLenNoAdorn, StringComparison.Ordinal)) {
+		foreach (var colorOrder in ColorUtils.RGBColorOrderChoices) {
+			if (colorOrder.StartsWith(colorOrderPrefix, StringComparison.Ordinal)) {
 				prop.StringType = PropStringType.RGB;
-				prop.RgbOrder = strType;
+				prop.RgbOrder = colorOrder;
 				break;
 			}
 		}
