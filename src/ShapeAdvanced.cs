@@ -43,23 +43,23 @@ public class ShapeAdvanced : ShapeFreeform, IShapeCustom
         // Rows may differ in length or be null; the widest row sets the buffer width, which starts
         // at 1.
         var height = CustomGrid.GridArray.Length;
-        var dict = new Dictionary<ShapeCustomNode, List<SKPointI>>();
+        var cellsByNode = new Dictionary<ShapeCustomNode, List<SKPointI>>();
         for (var y = 0; y < height; y++)
         {
-            var arr = CustomGrid.GridArray[y];
-            if (arr == null)
+            var row = CustomGrid.GridArray[y];
+            if (row == null)
                 continue;
-            if (arr.Length > width)
-                width = arr.Length;
-            for (var x = 0; x < arr.Length; x++)
+            if (row.Length > width)
+                width = row.Length;
+            for (var x = 0; x < row.Length; x++)
             {
-                var ss = arr[x];
-                if (ss.StringAndNodeNum <= 0)
+                var customNode = row[x];
+                if (customNode.StringAndNodeNum <= 0)
                     continue;
-                if (!dict.TryGetValue(ss, out var pts))
+                if (!cellsByNode.TryGetValue(customNode, out var pts))
                 {
                     pts = [];
-                    dict.Add(ss, pts);
+                    cellsByNode.Add(customNode, pts);
                 }
 
                 // Row 0 is the top of the grid, so y is flipped to make buffer row 0 the bottom.
@@ -67,15 +67,15 @@ public class ShapeAdvanced : ShapeFreeform, IShapeCustom
             }
         }
 
-        var bufferPt = 0;
+        var screenPointCount = 0;
         var channelsPerNode = Prop.ChannelsPerNode;
         // Nodes are added in ascending string-and-node order, whatever order their cells appear in
         // the grid.
-        foreach (var ss in dict.Keys.OrderBy(n => n.StringAndNodeNum))
+        foreach (var customNode in cellsByNode.Keys.OrderBy(n => n.StringAndNodeNum))
         {
-            var pts = dict[ss];
-            var node = new PropNodeClass(ss.StringNum, channelsPerNode, pts[0].X, pts[0].Y);
-            node.SetNodeChannels(ss.NodeNum, Prop.ChannelInfo);
+            var pts = cellsByNode[customNode];
+            var node = new PropNodeClass(customNode.StringNum, channelsPerNode, pts[0].X, pts[0].Y);
+            node.SetNodeChannels(customNode.NodeNum, Prop.ChannelInfo);
             nodes.AddNode(node);
             for (var i = 0; i < pts.Count; i++)
             {
@@ -93,10 +93,10 @@ public class ShapeAdvanced : ShapeFreeform, IShapeCustom
                 var sx = (pt.X + 0.5f) / width - 0.5f;
                 var sy = (pt.Y + 0.5f) / height - 0.5f;
                 node.AppendScreenCoord(sx, sy);
-                bufferPt++;
+                screenPointCount++;
                 // Existing freeform points are kept so user edits survive; points are only
                 // appended when the grid holds more lights than before.
-                if (bufferPt > FreeformPointsProtected.Count)
+                if (screenPointCount > FreeformPointsProtected.Count)
                     AddLinePoint(sx, sy);
             }
         }
@@ -104,11 +104,11 @@ public class ShapeAdvanced : ShapeFreeform, IShapeCustom
         SetBufferSize(width, height);
         // Surplus freeform points from a larger earlier grid are trimmed so the count matches the
         // screen coordinates just made.
-        if (FreeformPointsProtected.Count > bufferPt)
-            FreeformPointsProtected.RemoveRange(bufferPt, FreeformPointsProtected.Count - bufferPt);
+        if (FreeformPointsProtected.Count > screenPointCount)
+            FreeformPointsProtected.RemoveRange(screenPointCount, FreeformPointsProtected.Count - screenPointCount);
         UpdateScreenCoordinates(nodes.Nodes);
         // One line point per screen coordinate is the least this shape accepts.
-        minLinePoints = bufferPt;
+        minLinePoints = screenPointCount;
     }
 
     public override void PaintShapeDiagram(SKCanvas g, int width, int height)
@@ -125,22 +125,22 @@ public class ShapeAdvanced : ShapeFreeform, IShapeCustom
     protected override void ReadXmlAttributes(XmlReader reader)
     {
         base.ReadXmlAttributes(reader);
-        var ss = false;
-        if (XmlUtils.ReadBool(reader, "ForSuperStar", ref ss))
-            MultiNode.Value = ss ? 1 : 0;
+        var forSuperStar = false;
+        if (XmlUtils.ReadBool(reader, "ForSuperStar", ref forSuperStar))
+            MultiNode.Value = forSuperStar ? 1 : 0;
         CustomGrid.ReadXmlAttributes(reader);
     }
 
     protected override void UpdateScreenCoordinates(IReadOnlyList<PropNodeClass> nodes)
     {
-        var bufferPt = 0;
+        var pointIndex = 0;
         for (var i = 0; i < nodes.Count; i++)
         for (var j = 0; j < nodes[i].ScreenCoords.Count; j++)
         {
             // Screen coordinates take freeform points in node order, one point per coordinate, so
             // both lists must be the same length.
-            nodes[i].ScreenCoords[j].UpdateBase(FreeformPointsProtected[bufferPt]);
-            bufferPt++;
+            nodes[i].ScreenCoords[j].UpdateBase(FreeformPointsProtected[pointIndex]);
+            pointIndex++;
         }
 
         Prop.UpdateScreenCoordinates(nodes);

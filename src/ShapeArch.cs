@@ -41,8 +41,8 @@ public class ShapeArch : ShapeWithOffset
     public override void PaintShapeDiagram(SKCanvas g, int wi, int ht)
     {
         using var font = new SKFont(ShapeBase.DiagramTypefaceStandard, 12);
-        using var linePaint = ShapeBase.CreateDiagramTextPaint(font);
-        using var paint = ShapeBase.CreateDiagramLinePaint(3);
+        using var textPaint = ShapeBase.CreateDiagramTextPaint(font);
+        using var linePaint = ShapeBase.CreateDiagramLinePaint(3);
         var height = ht * 0.8f;
         // The diagram shows 1 to 16 arches, even when more sections are set.
         var numberOfArches = Math.Max(1, Math.Min(16, ParmInfo[0].Value));
@@ -51,22 +51,22 @@ public class ShapeArch : ShapeWithOffset
         // sweep, a 40.5° fill, and start at 182.25°.
         var fill = numberOfArches == 1 ? sweep : sweep * 0.9f;
         var start = 180 + (sweep - fill) / 2f;
-        var w2 = wi - 2.0f;
-        if (w2 > 0.0f)
+        var arcWidth = wi - 2.0f;
+        if (arcWidth > 0.0f)
             for (var i = 0; i < numberOfArches; i++)
             {
-                var r = SKRect.Create(1, ht - height, w2, height * 2);
-                g.DrawArc(r, start, fill, false, paint);
+                var r = SKRect.Create(1, ht - height, arcWidth, height * 2);
+                g.DrawArc(r, start, fill, false, linePaint);
                 start += sweep;
             }
 
         switch (Prop.StartLocation)
         {
             case "Left":
-                g.DrawText("1", 7, ht - 15, linePaint);
+                g.DrawText("1", 7, ht - 15, textPaint);
                 break;
             case "Right":
-                g.DrawText("1", wi - 16, ht - 15, linePaint);
+                g.DrawText("1", wi - 16, ht - 15, textPaint);
                 break;
         }
     }
@@ -77,30 +77,30 @@ public class ShapeArch : ShapeWithOffset
         var numberOfNodes = ParmInfo[0].Value * ParmInfo[1].Value;
         if (numberOfNodes < 1)
             return;
-        var nodeCount = nodes.CreateNodes(ParmInfo[0].Value, ParmInfo[1].Value, Prop.ChannelsPerNode,
+        var coordsPerNode = nodes.CreateNodes(ParmInfo[0].Value, ParmInfo[1].Value, Prop.ChannelsPerNode,
             Prop.IsRgbPixels, Prop.ChannelInfo);
-        var nodeCount1 = nodes.Nodes.Count;
-        SetBufferSize(nodeCount1, 1);
+        var nodeCount = nodes.Nodes.Count;
+        SetBufferSize(nodeCount, 1);
         var stringStartsLeft = Prop.StartLocation != "Right";
         // Offset runs over all nodes of all sections, so the lights go along one arc; from the
         // right it counts down from the last node.
         var offset = stringStartsLeft ? 0 : numberOfNodes - 1;
         var add = stringStartsLeft ? 1 : -1;
-        for (var i = 0; i < nodeCount1; ++i)
+        for (var i = 0; i < nodeCount; ++i)
         {
             // A right start mirrors the buffer position so buffer column 0 is still the leftmost
             // light.
-            nodes.Nodes[i].UpdateBufferPoint(stringStartsLeft ? i : nodeCount1 - i - 1, 0);
-            for (var j = 0; j < nodeCount; ++j)
+            nodes.Nodes[i].UpdateBufferPoint(stringStartsLeft ? i : nodeCount - i - 1, 0);
+            for (var j = 0; j < coordsPerNode; ++j)
             {
                 // Offset becomes a fraction 0..1 of the arc; a single node sits at 0 so nothing is
                 // divided by zero.
-                var num = numberOfNodes == 1 ? 0.0f : (float)offset / (numberOfNodes - 1);
-                var afN = Math.PI * num;
+                var fraction = numberOfNodes == 1 ? 0.0f : (float)offset / (numberOfNodes - 1);
+                var angle = Math.PI * fraction;
                 // x runs from -0.5 to 0.5 and y from -0.5 at the ends up to 0.5 at the top.
-                var num3 = (float)(-0.5 * Math.Cos(afN));
-                var num4 = (float)Math.Sin(afN) - 0.5f;
-                nodes.Nodes[i].AppendScreenCoord(num3, num4);
+                var x = (float)(-0.5 * Math.Cos(angle));
+                var y = (float)Math.Sin(angle) - 0.5f;
+                nodes.Nodes[i].AppendScreenCoord(x, y);
                 offset += add;
             }
         }
@@ -137,29 +137,29 @@ public class ShapeArch_Opposing_Strings : ShapeArch
         var numberOfNodes = ParmInfo[0].Value * ParmInfo[1].Value;
         if (numberOfNodes < 1)
             return;
-        var nodeCount = nodes.CreateNodes(ParmInfo[0].Value, ParmInfo[1].Value, Prop.ChannelsPerNode,
+        var coordsPerNode = nodes.CreateNodes(ParmInfo[0].Value, ParmInfo[1].Value, Prop.ChannelsPerNode,
             Prop.IsRgbPixels, Prop.ChannelInfo);
-        var nodeCount1 = nodes.Nodes.Count;
-        SetBufferSize(nodeCount1, 1);
+        var nodeCount = nodes.Nodes.Count;
+        SetBufferSize(nodeCount, 1);
         var stringStartsLeft = Prop.StartLocation != "Right";
         var offset = stringStartsLeft ? 0 : numberOfNodes - 1;
         var add = stringStartsLeft ? 1 : -1;
         // The first half of the nodes go up in order; the second half are placed in reverse, so
         // the last node lands next to the middle of the arc.
-        var num1 = nodeCount1 / 2;
-        for (var i = 0; i < nodeCount1; ++i)
+        var halfCount = nodeCount / 2;
+        for (var i = 0; i < nodeCount; ++i)
         {
             // With 10 nodes, i = 5 maps to node 9 and i = 9 maps to node 5, so screen positions
             // fill from the far end back; each node's buffer column follows its screen position.
-            var num2 = i < num1 ? i : nodeCount1 - 1 - i + num1;
-            nodes.Nodes[num2].UpdateBufferPoint(stringStartsLeft ? i : nodeCount1 - i - 1, 0);
-            for (var j = 0; j < nodeCount; ++j)
+            var nodeIndex = i < halfCount ? i : nodeCount - 1 - i + halfCount;
+            nodes.Nodes[nodeIndex].UpdateBufferPoint(stringStartsLeft ? i : nodeCount - i - 1, 0);
+            for (var j = 0; j < coordsPerNode; ++j)
             {
-                var num = numberOfNodes == 1 ? 0.0f : (float)offset / (numberOfNodes - 1);
-                var afN = Math.PI * num;
-                var num3 = (float)(-0.5 * Math.Cos(afN));
-                var num4 = (float)Math.Sin(afN) - 0.5f;
-                nodes.Nodes[num2].AppendScreenCoord(num3, num4);
+                var fraction = numberOfNodes == 1 ? 0.0f : (float)offset / (numberOfNodes - 1);
+                var angle = Math.PI * fraction;
+                var x = (float)(-0.5 * Math.Cos(angle));
+                var y = (float)Math.Sin(angle) - 0.5f;
+                nodes.Nodes[nodeIndex].AppendScreenCoord(x, y);
                 offset += add;
             }
         }

@@ -69,7 +69,7 @@ public abstract class ShapeBase
         var fonts = SKFontManager.Default.FontFamilies.ToArray();
         var standardStyle = new SKFontStyle(SKFontStyleWeight.Normal,
             SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
-        var bahnschriftCondensedStyle = new SKFontStyle(SKFontStyleWeight.Light,
+        var condensedStyle = new SKFontStyle(SKFontStyleWeight.Light,
             SKFontStyleWidth.Condensed, SKFontStyleSlant.Upright);
 
         foreach (string fontName in new[] { "Bahnschrift", "Arial", "Liberation Sans", "Microsoft Sans Serif" })
@@ -79,7 +79,7 @@ public abstract class ShapeBase
                 logger.LogInformation("Using {FontName} for diagram font", fontName);
                 return new DiagramTypefaces(
                     SKFontManager.Default.MatchFamily(fontName, standardStyle)!,
-                    SKFontManager.Default.MatchFamily(fontName, bahnschriftCondensedStyle)!
+                    SKFontManager.Default.MatchFamily(fontName, condensedStyle)!
                 );
             }
         }
@@ -438,8 +438,8 @@ public abstract class ShapeBase
 
                     for (var lightLocX = 0; lightLocX < lightLineX.Length; lightLocX++)
                     {
-                        var masterTurnOff = lightLineX[lightLocX].StringAndNodeNum == 0 ? true : false;
-                        backgroundPaint.Color = masterTurnOff ? SKColors.Black : SKColors.White;
+                        var isUnused = lightLineX[lightLocX].StringAndNodeNum == 0;
+                        backgroundPaint.Color = isUnused ? SKColors.Black : SKColors.White;
                         g.DrawRect(leftEdge + (lightLocX * preferredGridSize), topEdge + (lightLocY * preferredGridSize), drawSize, drawSize, backgroundPaint);
                     } ;
                 }
@@ -461,8 +461,8 @@ public abstract class ShapeBase
 
                     for (var lightLocX = 0; lightLocX < lightLineX.Length; lightLocX++)
                     {
-                        var masterTurnOff = lightLineX[lightLocX].StringAndNodeNum == 0 ? true : false;
-                        SKColor lightColor = masterTurnOff ? SKColors.Black : SKColors.White;
+                        var isUnused = lightLineX[lightLocX].StringAndNodeNum == 0;
+                        SKColor lightColor = isUnused ? SKColors.Black : SKColors.White;
                         imageBitmap.SetPixel(lightLocX, lightLocY, lightColor);
                     }
                 }
@@ -516,7 +516,7 @@ public abstract class ShapeBase
         using var textFont = new SKFont(DiagramTypefaceCondensed, size: 12, scaleX: 1, skewX: 0);
         using var textPaint = CreateDiagramTextPaint(textFont);
         using var linePaint = CreateDiagramLinePaint();
-        using var unknownPaint = CreateDiagramArrowPaint();
+        using var arrowPaint = CreateDiagramArrowPaint();
 
         float labelLeftEdge = width - 15;
 
@@ -535,15 +535,15 @@ public abstract class ShapeBase
             heightSpace = -heightSpace;
         }
 
-        bool isRightSide = startLoc.EndsWith("Left");
-        float strHorizPos = (isRightSide) ? 0 : labelLeftEdge + 3;
+        bool startsLeft = startLoc.EndsWith("Left");
+        float strHorizPos = (startsLeft) ? 0 : labelLeftEdge + 3;
         bool unknownOrientation = false;
-        for (int legacyStr = 0; legacyStr < numStrings; ++legacyStr)
+        for (int stringIndex = 0; stringIndex < numStrings; ++stringIndex)
         {
-            bool isVertLeftRight = !isRightSide;
+            bool foldOnLeft = !startsLeft;
 
             // Draw the label
-            g.DrawText(text: (legacyStr + 1).ToString(), x: strHorizPos, y: vertPos + 3, textPaint);
+            g.DrawText(text: (stringIndex + 1).ToString(), x: strHorizPos, y: vertPos + 3, textPaint);
 
             // Draw the string
             for (int fold = 0; fold <= numFolds; ++fold)
@@ -555,9 +555,9 @@ public abstract class ShapeBase
                 float nextVertPos = vertPos + verticalOffset;
                 if (fold < numFolds)
                 {
-                    float isVertPos = (isVertLeftRight) ? 15.0f : labelLeftEdge;
-                    g.DrawLine(x0: isVertPos, y0: vertPos, x1: isVertPos, y1: nextVertPos, linePaint);
-                    isVertLeftRight = !isVertLeftRight;
+                    float foldX = (foldOnLeft) ? 15.0f : labelLeftEdge;
+                    g.DrawLine(x0: foldX, y0: vertPos, x1: foldX, y1: nextVertPos, linePaint);
+                    foldOnLeft = !foldOnLeft;
                 }
                 vertPos = nextVertPos;
             }
@@ -572,7 +572,7 @@ public abstract class ShapeBase
             arrowPath.LineTo(strHorizPos + 12, 8);
             arrowPath.LineTo(strHorizPos + 6, 0);
             arrowPath.Close();
-            g.DrawPath(arrowPath, unknownPaint);
+            g.DrawPath(arrowPath, arrowPaint);
         }
         else if (unknownOrientation && vertPos > height)
         {
@@ -582,7 +582,7 @@ public abstract class ShapeBase
             arrowPath.LineTo(strHorizPos + 12, height - 9);
             arrowPath.LineTo(strHorizPos + 6, height - 1);
             arrowPath.Close();
-            g.DrawPath(arrowPath, unknownPaint);
+            g.DrawPath(arrowPath, arrowPaint);
         }
     }
 
@@ -595,7 +595,7 @@ public abstract class ShapeBase
         using var textFont = new SKFont(DiagramTypefaceCondensed, size: 12, scaleX: 1, skewX: 0);
         using var textPaint = CreateDiagramTextPaint(textFont);
         using var linePaint = CreateDiagramLinePaint();
-        using var unknownPaint = CreateDiagramArrowPaint();
+        using var arrowPaint = CreateDiagramArrowPaint();
 
         float labelBottomEdge = height - 15;
 
@@ -613,12 +613,12 @@ public abstract class ShapeBase
 
         float horizontalPos = conditionedWidth;
         bool unknownOrientation = false;
-        for (int legacyStr = 0; legacyStr < numStrings; ++legacyStr)
+        for (int stringIndex = 0; stringIndex < numStrings; ++stringIndex)
         {
-            bool isVertLeftRight = !labelTop;
+            bool foldAtTop = !labelTop;
 
             // Draw the label
-            g.DrawText(text: (legacyStr + 1).ToString(), x: horizontalPos - 3, y: labelTop ? 10 : labelBottomEdge + 11, textPaint);
+            g.DrawText(text: (stringIndex + 1).ToString(), x: horizontalPos - 3, y: labelTop ? 10 : labelBottomEdge + 11, textPaint);
 
             // Draw the string
             for (int fold = 0; fold <= numFolds; ++fold)
@@ -627,14 +627,14 @@ public abstract class ShapeBase
 
                 unknownOrientation = horizontalPos < 0 || horizontalPos > (width - 1);
 
-                float nextVertPos = horizontalPos + horizontalOffset;
+                float nextHorizontalPos = horizontalPos + horizontalOffset;
                 if (fold < numFolds)
                 {
-                    float isVertPos = (isVertLeftRight) ? 15.0f : labelBottomEdge;
-                    g.DrawLine(x0: horizontalPos, y0: isVertPos, x1: nextVertPos, y1: isVertPos, linePaint);
-                    isVertLeftRight = !isVertLeftRight;
+                    float foldY = (foldAtTop) ? 15.0f : labelBottomEdge;
+                    g.DrawLine(x0: horizontalPos, y0: foldY, x1: nextHorizontalPos, y1: foldY, linePaint);
+                    foldAtTop = !foldAtTop;
                 }
-                horizontalPos = nextVertPos;
+                horizontalPos = nextHorizontalPos;
             }
             horizontalPos += columnWidth;
         }
@@ -647,7 +647,7 @@ public abstract class ShapeBase
             arrowPath.LineTo(8, (labelTop ? 10 : labelBottomEdge + 11) + 2);
             arrowPath.LineTo(0, (labelTop ? 10 : labelBottomEdge + 11) - 4);
             arrowPath.Close();
-            g.DrawPath(arrowPath, unknownPaint);
+            g.DrawPath(arrowPath, arrowPaint);
         }
         else if (unknownOrientation && horizontalPos > width)
         {
@@ -657,7 +657,7 @@ public abstract class ShapeBase
             arrowPath.LineTo(width - 9, (labelTop ? 10 : labelBottomEdge + 11) + 2);
             arrowPath.LineTo(width - 1, (labelTop ? 10 : labelBottomEdge + 11) - 4);
             arrowPath.Close();
-            g.DrawPath(arrowPath, unknownPaint);
+            g.DrawPath(arrowPath, arrowPaint);
         }
     }
 

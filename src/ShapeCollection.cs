@@ -40,9 +40,9 @@ public class ShapeCollection
         // and register each one that is not an abstract class.
         try
         {
-            var thisAssembl = Assembly.GetAssembly(typeof(ShapeBase));
-            if (thisAssembl != null)
-                LoadShapesFromAssembly(thisAssembl, string.Empty);
+            var thisAssembly = Assembly.GetAssembly(typeof(ShapeBase));
+            if (thisAssembly != null)
+                LoadShapesFromAssembly(thisAssembly, string.Empty);
 
             // shape names offered in the prop dialog
             PropDialogShapeNames = propShapes.Keys.OfType<object>().ToArray();

@@ -70,16 +70,16 @@ namespace ZenriVel.Preview
             // vertical space.
             if (CustomGrid.GridArray.Length > bufHeight) bufHeight = CustomGrid.GridArray.Length;
 
-            var ppn = Prop.ChannelsPerNode;
+            var channelsPerNode = Prop.ChannelsPerNode;
             // Nodes are added in ascending combined number, whatever their grid position, so
             // channel order follows the numbering rather than the layout.
-            foreach (var skNode in nodeToLocDict.Keys.OrderBy(n => n.StringAndNodeNum)) // Assumes String And Node number is 1-based
+            foreach (var customNode in nodeToLocDict.Keys.OrderBy(n => n.StringAndNodeNum)) // Assumes String And Node number is 1-based
             {
-                var coords = nodeToLocDict[skNode];
+                var coords = nodeToLocDict[customNode];
                 // The buffer point uses only the node's first cell; extra cells add screen
                 // coordinates only. Y is flipped so grid row 0 becomes the top of the buffer.
-                var propNode = new PropNodeClass(skNode.StringNum, ppn, coords[0].X, bufHeight - coords[0].Y - 1);
-                propNode.SetNodeChannels(skNode.NodeNum, Prop.ChannelInfo);
+                var propNode = new PropNodeClass(customNode.StringNum, channelsPerNode, coords[0].X, bufHeight - coords[0].Y - 1);
+                propNode.SetNodeChannels(customNode.NodeNum, Prop.ChannelInfo);
                 nodes.AddNode(propNode, -1);
                 foreach (var coord in coords)
                 {

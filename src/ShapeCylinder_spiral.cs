@@ -19,7 +19,7 @@ namespace ZenriVel.Preview
         {
             int stringCount = StringCount.Value;
             int strLen = LightsPerString.Value;
-            int ppn = Prop.ChannelsPerNode;
+            int channelsPerNode = Prop.ChannelsPerNode;
             // Non-RGB strings are one node holding every light; RGB strings give one node per
             // light.
             int rgbSegsPerString = Prop.IsRgbPixels ? strLen : 1;
@@ -33,13 +33,11 @@ namespace ZenriVel.Preview
             // The full angle is spread over strLen-1 gaps so the last light lands on the final
             // turn; a single light gets the whole angle.
             double deltaAngle = strLen > 1 ? angle / (strLen - 1) : angle;
-            angle = deltaAngle;
-            double stepper = deltaAngle;
-            float xx = -objSize.Height / 2;
-            float deltaX = strLen > 1 ? objSize.Height / (strLen - 1) : objSize.Height;
+            float yStart = -objSize.Height / 2;
+            float deltaY = strLen > 1 ? objSize.Height / (strLen - 1) : objSize.Height;
             var angleStart = Degrees2Radians(degreeOffsetFromBack);
-            var isLeft2Right = isLtoR ? 1 : -1;
-            var deltaAngle2 = isLeft2Right * Radians360 / stringCount;
+            var direction = isLtoR ? 1 : -1;
+            var deltaAngle2 = direction * Radians360 / stringCount;
             // Buffer column starts offset by the start angle as a share of the circle, plus three
             // quarters more when effects start on the left; it is wrapped by % later.
             int str = stringCount + degreeOffsetFromBack * stringCount / 360;
@@ -50,10 +48,10 @@ namespace ZenriVel.Preview
             for (int s = 0; s < stringCount; s++)
             {
                 var angle1 = angleStart;
-                float yPct = xx;
+                float yPct = yStart;
                 for (int pixel = 0; pixel < rgbSegsPerString; pixel++)
                 {
-                    var node = new PropNodeClass(s, ppn, str % stringCount, pixel);
+                    var node = new PropNodeClass(s, channelsPerNode, str % stringCount, pixel);
                     node.SetNodeChannels(pixel, Prop.ChannelInfo);
                     nodes.AddNode(node, -1);
                     for (int n = 0; n < rgbNodesPerString; n++)
@@ -66,11 +64,11 @@ namespace ZenriVel.Preview
                         var brightness = GetBrightnessFromTrigValue(cos);
                         node.AppendScreenCoord(sin, yPct - cos2 * tiltFactor, brightness);
 
-                        angle1 -= stepper;
-                        yPct += deltaX;
+                        angle1 -= deltaAngle;
+                        yPct += deltaY;
                     }
                 }
-                str += isLeft2Right;
+                str += direction;
                 angleStart += deltaAngle2;
             }
             // Sorting by brightness draws the dimmer rear lights first so the front lights paint

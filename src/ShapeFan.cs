@@ -14,7 +14,7 @@ namespace ZenriVel.Preview
         private const float DefaultHeight = 0.5f;
         public ShapeFan(PropClass prop) : base(prop)
         {
-            ScaleY = 0.5f;
+            ScaleY = DefaultHeight;
             ParmInfo = new ShapeParameter[] { StringCount, LightsPerString, FoldCount, Alternate };
         }
 
@@ -24,10 +24,10 @@ namespace ZenriVel.Preview
         {
             get
             {
-                var cl = Prop.StartLocation;
+                var startLocation = Prop.StartLocation;
                 // Legacy names ending in "Left" still count as left-to-right, as well as the
                 // current "-CW" names.
-                return cl.EndsWith("Left") || cl.EndsWith("-CW");
+                return startLocation.EndsWith("Left") || startLocation.EndsWith("-CW");
             }
         }
 
@@ -37,7 +37,7 @@ namespace ZenriVel.Preview
         public override string[] StartLocations => startLocations;
         private readonly string[] startLocations = new[] { "Bottom-Inside-CW", "Bottom-Inside-CCW", "Bottom-Outside-CW", "Bottom-Outside-CCW" };
 
-        public override SKSize DefaultSize => new(1, 0.5f);
+        public override SKSize DefaultSize => new(1, DefaultHeight);
 
         protected override ShapeParameter[] ParmInfo { get; }
 
@@ -51,13 +51,13 @@ namespace ZenriVel.Preview
 
 
             bool isAlternating = Alternate.Value == 1;
-            int fold = FoldCount.Value + 1;
-            int elements = StringCount.Value * fold;
+            int foldsPerString = FoldCount.Value + 1;
+            int elements = StringCount.Value * foldsPerString;
             // Integer division drops leftover lights: 50 lights with 3 folds gives 16 per fold and
             // a used length of 48.
-            int segmentCount = LightsPerString.Value / fold; // number of pixel bulbs in each fold (if RGB) otherwise lights per fold
-            int strLen = segmentCount * fold;
-            int ppn = Prop.ChannelsPerNode;
+            int segmentCount = LightsPerString.Value / foldsPerString; // number of pixel bulbs in each fold (if RGB) otherwise lights per fold
+            int strLen = segmentCount * foldsPerString;
+            int channelsPerNode = Prop.ChannelsPerNode;
             var isLeftToRight = IsLeftToRight;
 
             if (Prop.IsRgbPixels)
@@ -68,18 +68,18 @@ namespace ZenriVel.Preview
                 SetBufferSize(elements, segmentCount);
                 for (int f = 0; f < elements; f++)
                 {
-                    int str = f / fold;
-                    int fold1 = f % fold;
+                    int str = f / foldsPerString;
+                    int foldIndex = f % foldsPerString;
                     int el = isLeftToRight ? f : elements - f - 1;
                     for (int i = 0; i < segmentCount; i++)
                     {
                         // Alternate folds run in opposite directions, making the string zigzag in
                         // and out along its spokes.
-                        int i1 = fold1 % 2 == reverseCheck ? segmentCount - i - 1 : i;
-                        float distLength = (i1 + 0.5f) / segmentCount;
-                        int stringNum = fold1 * segmentCount + i;
-                        var node = new PropNodeClass(str, ppn, el, i1);
-                        nodes.SetChannelsAndAdd(node, stringNum, Prop.ChannelInfo, strLen, isAlternating);
+                        int segmentIndex = foldIndex % 2 == reverseCheck ? segmentCount - i - 1 : i;
+                        float distLength = (segmentIndex + 0.5f) / segmentCount;
+                        int nodeNum = foldIndex * segmentCount + i;
+                        var node = new PropNodeClass(str, channelsPerNode, el, segmentIndex);
+                        nodes.SetChannelsAndAdd(node, nodeNum, Prop.ChannelInfo, strLen, isAlternating);
                         // Spokes are centred in equal slices of 180 degrees; with 4 elements,
                         // spoke 0 sits at 22.5 degrees.
                         var angle = Math.PI * (0.5 + el) / elements;
@@ -102,7 +102,7 @@ namespace ZenriVel.Preview
                 int i = 0; // zigzag on the small strings
                 int inc = 1;
                 int el = isLeftToRight ? str : StringCount.Value - str - 1;
-                var node = new PropNodeClass(str, ppn, el, 0);
+                var node = new PropNodeClass(str, channelsPerNode, el, 0);
                 node.SetNodeChannels(0, Prop.ChannelInfo);
                 nodes.AddNode(node, -1);
                 for (int j = 0; j < strLen; j++)

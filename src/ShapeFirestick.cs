@@ -33,8 +33,7 @@ namespace ZenriVel.Preview
         [System.Reflection.Obfuscation(Feature = "preset(maximum)", Exclude = false)]
         public override void PaintShapeDiagram(SKCanvas g, int wi, int ht)
         {
-            using var typefaceNumbers = new SKFont(DiagramTypefaceStandard, 12, 1, 0);
-            using var p1 = CreateDiagramLinePaint(3);
+            using var linePaint = CreateDiagramLinePaint(3);
             // The diagram draws no more than 12 sections so segments stay visible at small sizes.
             int sections = Math.Min(12, ParmInfo[0].Value);
             // Zero horizontal step keeps every section on the centre line, stacked vertically.
@@ -48,7 +47,7 @@ namespace ZenriVel.Preview
             float h = 0 / 2f;
             for(int i = 0; w < wi && h < ht && i < sections; i++)
             {
-                g.DrawLine(w, h, w + wi2, h + ht2, p1);
+                g.DrawLine(w, h, w + wi2, h + ht2, linePaint);
                 w += wo;
                 h += ho;
             }
@@ -63,27 +62,27 @@ namespace ZenriVel.Preview
 
             // The returned count is how many screen points each node gets: every light of a
             // non-RGB section lands on its own node.
-            int ppn = nodes.CreateNodes(ParmInfo[0].Value, ParmInfo[1].Value, Prop.ChannelsPerNode, Prop.IsRgbPixels, Prop.ChannelInfo);
+            int coordsPerNode = nodes.CreateNodes(ParmInfo[0].Value, ParmInfo[1].Value, Prop.ChannelsPerNode, Prop.IsRgbPixels, Prop.ChannelInfo);
             int nodeCount = nodes.Nodes.Count;
             SetBufferSize(1, nodeCount);
-            // pct is the total light count, so Y positions are spaced evenly per light rather than
+            // lightCount counts every light, so Y positions are spaced evenly per light rather than
             // per node.
-            int pct = ParmInfo[0].Value * ParmInfo[1].Value;
+            int lightCount = ParmInfo[0].Value * ParmInfo[1].Value;
             bool fromBottom = Prop.StartLocation.StartsWith("Bottom");
-            int pctCount = fromBottom ? 0 : pct - 1;
-            int pctStep = fromBottom ? 1 : -1;
+            int lightIndex = fromBottom ? 0 : lightCount - 1;
+            int lightStep = fromBottom ? 1 : -1;
             for (int i = 0; i < nodeCount; i++)
             {
                 // A Top start reverses buffer rows so the first node sits at the top of the
                 // one-column buffer.
                 nodes.Nodes[i].UpdateBufferPoint(0, fromBottom ? i : nodeCount - i - 1);
-                for (int n = 0; n < ppn; n++)
+                for (int n = 0; n < coordsPerNode; n++)
                 {
                     // A single light is placed at the centre; otherwise positions run from -0.5 to
                     // 0.5.
-                    float yPct = pct == 1 ? 0 : ((float)pctCount / (pct - 1)) - 0.5f;
+                    float yPct = lightCount == 1 ? 0 : ((float)lightIndex / (lightCount - 1)) - 0.5f;
                     nodes.Nodes[i].AppendScreenCoord(0, yPct);
-                    pctCount += pctStep;
+                    lightIndex += lightStep;
                 }
             }
         }

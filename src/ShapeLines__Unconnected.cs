@@ -61,18 +61,18 @@ namespace ZenriVel.Preview
             float halfWidth = wi / 2.0f, halfHeight = ht / 2.0f;
             // The diagram shows at most 18 segments, which gives 36 points, so large counts stay
             // readable at small sizes.
-            int segmentCount = LinePointsRequired(Math.Min(18, ParmInfo[0].Value));
+            int pointCount = LinePointsRequired(Math.Min(18, ParmInfo[0].Value));
             switch (Prop.StartLocation)
             {
                 case "n/a":
                 case "Left":
                 case "Right":
                 {
-                    // The width is cut into segmentCount-1 steps and only every other step is
+                    // The width is cut into pointCount-1 steps and only every other step is
                     // drawn, which leaves gaps between segments. With 2 points the whole width is
                     // one drawn step.
-                    float wstep = wi / (float)(segmentCount - 1), x0 = 0, x1;
-                    for (int lx = 0; lx < segmentCount; lx++)
+                    float wstep = wi / (float)(pointCount - 1), x0 = 0, x1;
+                    for (int lx = 0; lx < pointCount; lx++)
                     {
                         x1 = x0 + wstep;
                         if (lx % 2 == 0)
@@ -87,8 +87,8 @@ namespace ZenriVel.Preview
                 case "Top":
                 case "Bottom":
                 {
-                    float hstep = ht / (float)(segmentCount - 1), y0 = 0, y1;
-                    for (int ly = 0; ly < segmentCount; ly++)
+                    float hstep = ht / (float)(pointCount - 1), y0 = 0, y1;
+                    for (int ly = 0; ly < pointCount; ly++)
                     {
                         y1 = y0 + hstep;
                         if (ly % 2 == 0)

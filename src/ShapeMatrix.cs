@@ -93,7 +93,7 @@ namespace ZenriVel.Preview
             int channelsPerNode = Prop.ChannelsPerNode;
 
             string layout = Prop.StartLocation;
-            bool bRight = layout.EndsWith("Left");
+            bool startsLeft = layout.EndsWith("Left");
             bool bBottom = layout.StartsWith("Bottom");
 
             if (Prop.IsRgbPixels)
@@ -107,15 +107,15 @@ namespace ZenriVel.Preview
                     {
                         // Strands alternate direction in a zigzag, and a start on the right flips
                         // which strands run in reverse.
-                        int xNode = bRight != (strandNumWithinString % 2 == 0)
+                        int xNode = startsLeft != (strandNumWithinString % 2 == 0)
                             ? strandLen - intraStrandNum - 1
                             : intraStrandNum;
                         int yNode = bBottom ? strandNum : numStrands - strandNum - 1;
                         PropNodeClass node = new(stringNum, channelsPerNode, xNode, yNode);
                         // Position along the whole string, counted from its first strand, which
                         // sets the node's channel order.
-                        int curTransN = strandNumWithinString * strandLen + intraStrandNum;
-                        nodes.SetChannelsAndAdd(node, curTransN, Prop.ChannelInfo, totalLen, alternate);
+                        int nodeNum = strandNumWithinString * strandLen + intraStrandNum;
+                        nodes.SetChannelsAndAdd(node, nodeNum, Prop.ChannelInfo, totalLen, alternate);
                         // Coordinates are normalised to cell centres in 0..1. For example, with
                         // strandLen 4, xNode 0 maps to 0.125.
                         node.AppendScreenCoord((xNode + 0.5f) / strandLen, (yNode + 0.5f) / numStrands); // use strandLen instead of totalLen as divisor
@@ -214,7 +214,7 @@ namespace ZenriVel.Preview
             int channelsPerNode = Prop.ChannelsPerNode;
 
             string layout = Prop.StartLocation;
-            bool bRight = layout.EndsWith("Left");
+            bool startsLeft = layout.EndsWith("Left");
             bool bBottom = layout.StartsWith("Bottom");
 
             if (Prop.IsRgbPixels)
@@ -226,13 +226,13 @@ namespace ZenriVel.Preview
                     int strandNumWithinString = strandNum % strand;
                     for (int intraStrandNum = 0; intraStrandNum < strandLen; ++intraStrandNum)
                     {
-                        int xNode = bRight != (strandNumWithinString % 2 == 0)
+                        int xNode = startsLeft != (strandNumWithinString % 2 == 0)
                             ? strandLen - intraStrandNum - 1
                             : intraStrandNum;
                         int yNode = bBottom ? strandNum : numStrands - strandNum - 1;
                         PropNodeClass node = new(stringNum, channelsPerNode, xNode, yNode);
-                        int curTransN = strandNumWithinString * strandLen + intraStrandNum;
-                        nodes.SetChannelsAndAdd(node, curTransN, Prop.ChannelInfo, totalLen, alternate);
+                        int nodeNum = strandNumWithinString * strandLen + intraStrandNum;
+                        nodes.SetChannelsAndAdd(node, nodeNum, Prop.ChannelInfo, totalLen, alternate);
                         // Same cell-centre formula as the quad version, moved by -0.5 so the prop
                         // is centred on its origin.
                         node.AppendScreenCoord((xNode + 0.5f) / strandLen - 0.5f, (yNode + 0.5f) / numStrands - 0.5f); // use strandLen instead of totalLen as divisor
@@ -301,7 +301,7 @@ namespace ZenriVel.Preview
             int channelsPerNode = Prop.ChannelsPerNode;
 
             string layout = Prop.StartLocation;
-            bool bRight = layout.EndsWith("Left");
+            bool startsLeft = layout.EndsWith("Left");
             bool bTop = layout.StartsWith("Top");
 
             if (Prop.IsRgbPixels)
@@ -310,7 +310,7 @@ namespace ZenriVel.Preview
                 for (int strandNum = 0; strandNum < numStrands; ++strandNum)
                 {
                     int stringNum = strandNum / strand;
-                    int xNode = bRight ? strandNum : numStrands - strandNum - 1;
+                    int xNode = startsLeft ? strandNum : numStrands - strandNum - 1;
                     float x = (xNode + 0.5f) / numStrands;
                     int strandNumWithinString = strandNum % strand;
                     for (int intraStrandNum = 0; intraStrandNum < strandLen; ++intraStrandNum)
@@ -322,8 +322,8 @@ namespace ZenriVel.Preview
                             : intraStrandNum;
                         float y = (yNode + 0.5f) / strandLen;
                         PropNodeClass node = new(stringNum, channelsPerNode, xNode, yNode);
-                        int curTransN = strandNumWithinString * strandLen + intraStrandNum;
-                        nodes.SetChannelsAndAdd(node, curTransN, Prop.ChannelInfo, totalLen, alternate);
+                        int nodeNum = strandNumWithinString * strandLen + intraStrandNum;
+                        nodes.SetChannelsAndAdd(node, nodeNum, Prop.ChannelInfo, totalLen, alternate);
                         node.AppendScreenCoord(x, y);
                     }
                 }
@@ -336,7 +336,7 @@ namespace ZenriVel.Preview
                 {
                     int position = 0;
                     int step = 1;
-                    int xNode = bRight ? s : StringCount.Value - s - 1;
+                    int xNode = startsLeft ? s : StringCount.Value - s - 1;
                     PropNodeClass node = new(s, channelsPerNode, xNode, 0);
                     node.SetNodeChannels(0, Prop.ChannelInfo);
                     nodes.AddNode(node);
@@ -345,7 +345,7 @@ namespace ZenriVel.Preview
                         float y = (position + 0.5f) / strandLen;
                         // xMult moves to the next column each time the position bounces at an end.
                         // It carries on across strings, so every string takes strand columns.
-                        float lightX = bRight ? xMult : numStrands - xMult - 1;
+                        float lightX = startsLeft ? xMult : numStrands - xMult - 1;
                         node.AppendScreenCoord((lightX + 0.5f) / numStrands, y);
 
                         position += step;
@@ -411,7 +411,7 @@ namespace ZenriVel.Preview
             int channelsPerNode = Prop.ChannelsPerNode;
 
             string layout = Prop.StartLocation;
-            bool bRight = layout.EndsWith("Left");
+            bool startsLeft = layout.EndsWith("Left");
             bool bTop = layout.StartsWith("Top");
 
             if (Prop.IsRgbPixels)
@@ -420,7 +420,7 @@ namespace ZenriVel.Preview
                 for (int strandNum = 0; strandNum < numStrands; ++strandNum)
                 {
                     int stringNum = strandNum / strand;
-                    int xNode = bRight ? strandNum : numStrands - strandNum - 1;
+                    int xNode = startsLeft ? strandNum : numStrands - strandNum - 1;
                     float x = (xNode + 0.5f) / numStrands - .5f;
                     int strandNumWithinString = strandNum % strand;
                     for (int intraStrandNum = 0; intraStrandNum < strandLen; ++intraStrandNum)
@@ -430,8 +430,8 @@ namespace ZenriVel.Preview
                             : intraStrandNum;
                         float y = (yNode + 0.5f) / strandLen - .5f;
                         PropNodeClass node = new(stringNum, channelsPerNode, xNode, yNode);
-                        int curTransN = strandNumWithinString * strandLen + intraStrandNum;
-                        nodes.SetChannelsAndAdd(node, curTransN, Prop.ChannelInfo, totalLen, alternate);
+                        int nodeNum = strandNumWithinString * strandLen + intraStrandNum;
+                        nodes.SetChannelsAndAdd(node, nodeNum, Prop.ChannelInfo, totalLen, alternate);
                         node.AppendScreenCoord(x, y);
                     }
                 }
@@ -444,14 +444,14 @@ namespace ZenriVel.Preview
                 {
                     int position = 0;
                     int step = 1;
-                    int xNode = bRight ? s : StringCount.Value - s - 1;
+                    int xNode = startsLeft ? s : StringCount.Value - s - 1;
                     PropNodeClass node = new(s, channelsPerNode, xNode, 0);
                     node.SetNodeChannels(0, Prop.ChannelInfo);
                     nodes.AddNode(node);
                     for (int i = 0; i < totalLen; ++i)
                     {
                         float y = (position + 0.5f) / strandLen - .5f;
-                        float lightX = bRight ? xMult : numStrands - xMult - 1;
+                        float lightX = startsLeft ? xMult : numStrands - xMult - 1;
                         node.AppendScreenCoord((lightX + 0.5f) / numStrands - .5f, y);
                         position += step;
                         if (position < 0 || position >= strandLen)

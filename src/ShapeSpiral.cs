@@ -22,7 +22,7 @@ public abstract class ShapeSpiral : ShapeWithOffset
 	}
 
 	public override string[] StartLocations => StartLocations360Bottom;
-	public override SKSize DefaultSize => new(0.5f, 1f);
+	public override SKSize DefaultSize => new(DefaultWidth, 1f);
 	protected ShapeParameter StringCount { get; } = CreateStringCountParm(1, 300, 1);
 	protected ShapeParameter LightsPerString { get; } = CreateLightsPerStringParm(2, 1000, 100);
 	protected ShapeParameter Revolutions { get; } = new(-250, 250, 50, _ => "Revolutions (+/-)", 1);

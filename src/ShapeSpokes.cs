@@ -37,44 +37,44 @@ public class ShapeSpokes(PropClass prop) : ShapeWithOffset(prop)
 	[Obfuscation(Exclude = false, Feature = "preset(maximum)")]
 	public override void PaintShapeDiagram(SKCanvas g, int width, int height)
 	{
-		var cy = (height - 3f) / 2f;
+		var radius = (height - 3f) / 2f;
 		// The diagram draws at most 18 spokes, whatever the count.
-		var barrels = Math.Min(18, ParmInfo[0].Value);
+		var spokeCount = Math.Min(18, ParmInfo[0].Value);
 
 		var start = Prop.StartLocation;
-		var angleStep = Radians360 / barrels;
+		var angleStep = Radians360 / spokeCount;
 
-		var cw = start.EndsWith("CCW");
-		// Despite its name, cw is true for the CCW locations; it reverses the drawing direction.
-		if (cw) angleStep *= -1;
+		var ccw = start.EndsWith("CCW");
+		// The CCW locations reverse the drawing direction.
+		if (ccw) angleStep *= -1;
 
 		float cx = width / 2f;
-		float cy2 = height / 2f;
+		float cy = height / 2f;
 		float txtX, txtY;
 
 		double angle;
 		if (start.StartsWith("Left"))
 		{
 			txtX = cx - 16;
-			txtY = cy2 + (cw ? 12 : -2);
+			txtY = cy + (ccw ? 12 : -2);
 			angle = 3 * Math.PI / 2;
 		}
 		else if (start.StartsWith("Bottom"))
 		{
-			txtX = cx + (cw ? 4 : -12);
-			txtY = cy2 + 16;
+			txtX = cx + (ccw ? 4 : -12);
+			txtY = cy + 16;
 			angle = Math.PI;
 		}
 		else if (start.StartsWith("Right"))
 		{
 			txtX = cx + 4;
-			txtY = cy2 + (cw ? -2 : 12);
+			txtY = cy + (ccw ? -2 : 12);
 			angle = Math.PI / 2;
 		}
 		else
 		{
-			txtX = cx + (cw ? -12 : 4);
-			txtY = cy2 - 4;
+			txtX = cx + (ccw ? -12 : 4);
+			txtY = cy - 4;
 			angle = 0;
 		}
 
@@ -83,9 +83,9 @@ public class ShapeSpokes(PropClass prop) : ShapeWithOffset(prop)
 		using var borderPaint = CreateDiagramLinePaint();
 
 		g.DrawText("1", txtX, txtY, textPaint);
-		for (var i = 0; i < barrels; i++)
+		for (var i = 0; i < spokeCount; i++)
 		{
-			g.DrawLine(cx, cy2, (float)(cx + cy * Math.Sin(angle)), (float)(cy2 - cy * Math.Cos(angle)), borderPaint);
+			g.DrawLine(cx, cy, (float)(cx + radius * Math.Sin(angle)), (float)(cy - radius * Math.Cos(angle)), borderPaint);
 			angle += angleStep;
 		}
 	}
@@ -144,11 +144,11 @@ public class ShapeSpokes(PropClass prop) : ShapeWithOffset(prop)
 				// runs 0,1,2 on spoke x, then 2,1,0 on spoke x+1.
 				for (var _ = 0; _ < nodesPerSpoke; ++_)
 				{
-					var angle = reverse ? x : spokes - x - 1;
-					var angle2 = startAngle + Radians360 * angle / spokes;
+					var spokeIndex = reverse ? x : spokes - x - 1;
+					var angle = startAngle + Radians360 * spokeIndex / spokes;
 					var radius = .5 * (y + 1) / nodesPerSpoke;
-					var nodeX = (float)(radius * Math.Sin(angle2));
-					var nodeY = (float)(radius * Math.Cos(angle2));
+					var nodeX = (float)(radius * Math.Sin(angle));
+					var nodeY = (float)(radius * Math.Cos(angle));
 					node.AppendScreenCoord(nodeX, nodeY, 1);
 					y += yInc;
 					if (y < 0 || y >= nodesPerSpoke)

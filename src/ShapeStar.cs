@@ -58,37 +58,37 @@ public class ShapeStar(PropClass prop) : ShapeWithOffset(prop)
 		var outRad = Math.Min(width, height) / 2f - 4;
 		// The arm width follows thickness. lineSize works out to outRad * thickness / 2.618034,
 		// and the diagram is skipped at 3 px or less.
-		var inRad = (float)(2.618034 / (double)parmInfo[3].DecimalValue);
-		var lineSize = outRad / inRad;
+		var radiusRatio = (float)(ColorUtils.StarRadiusRatio / (double)parmInfo[3].DecimalValue);
+		var lineSize = outRad / radiusRatio;
 		if (lineSize <= 3) return;
 
-		var stepX = width / 2f;
-		var stepY = height / 2f;
+		var cx = width / 2f;
+		var cy = height / 2f;
 
-		var points = ColorUtils.StarPoints(numPoints, outRad, stepX, stepY, lineSize);
+		var points = ColorUtils.StarPoints(numPoints, outRad, cx, cy, lineSize);
 		using var path = new SKPath();
 		path.AddPoly(points);
 		g.DrawPath(path, borderPaint);
 
 		if (string.IsNullOrEmpty(start)) return;
 
-		var top = stepY - outRad + 5;
+		var top = cy - outRad + 5;
 		// An even number of points puts a point at the bottom. An odd number puts an inner notch
 		// there, so the label sits nearer the centre.
-		var bottom = numPoints % 2 == 0 ? stepY + outRad - 15 : stepY + lineSize;
+		var bottom = numPoints % 2 == 0 ? cy + outRad - 15 : cy + lineSize;
 		switch (start)
 		{
 			case "Top-CW":
-				g.DrawText("1", stepX + 7, top, textPaint);
+				g.DrawText("1", cx + 7, top, textPaint);
 				break;
 			case "Top-CCW":
-				g.DrawText("1", stepX - 16, top, textPaint);
+				g.DrawText("1", cx - 16, top, textPaint);
 				break;
 			case "Bottom-CW":
-				g.DrawText("1", stepX - 14, bottom, textPaint);
+				g.DrawText("1", cx - 14, bottom, textPaint);
 				break;
 			case "Bottom-CCW":
-				g.DrawText("1", stepX + 7, bottom, textPaint);
+				g.DrawText("1", cx + 7, bottom, textPaint);
 				break;
 		}
 	}
@@ -100,55 +100,55 @@ public class ShapeStar(PropClass prop) : ShapeWithOffset(prop)
 
 		var numPoints = Math.Max(2, ParmInfo[2].Value);
 		var start = Prop.StartLocation;
-		var listN = nodes.CreateNodes(ParmInfo[0].Value, ParmInfo[1].Value, Prop.ChannelsPerNode, Prop.IsRgbPixels, Prop.ChannelInfo);
+		var pointsPerNode = nodes.CreateNodes(ParmInfo[0].Value, ParmInfo[1].Value, Prop.ChannelsPerNode, Prop.IsRgbPixels, Prop.ChannelInfo);
 
 		var perim = ParmInfo[0].Value * ParmInfo[1].Value;
 		var ringNodes = nodes.Nodes.Count;
 		SetBufferSize(ringNodes, 1);
 		// Outer and inner vertices alternate, two per point. Five points give 10 vertices, each
 		// 0.1 of a turn apart.
-		var bp = numPoints * 2;
-		var bpf = 1d / bp;
+		var vertexCount = numPoints * 2;
+		var vertexSpacing = 1d / vertexCount;
 
-		var inRad = 2.618034 / (double)parmInfo[3].DecimalValue;
-		var rMul = .5 / inRad;
+		var radiusRatio = ColorUtils.StarRadiusRatio / (double)parmInfo[3].DecimalValue;
+		var innerRadius = .5 / radiusRatio;
 		// y is the position around the star as a fraction of a turn: 0 is the top and 0.5 the
 		// bottom.
 		var y = start.StartsWith("Top") ? 0d : .5;
 		var xStep = 1d / perim;
 
-		var wi = 1;
+		var xInc = 1;
 		// When effects start at the bottom but the string starts at the top, buffer positions are
 		// shifted by half the ring.
 		var x = ParmInfo[4].Value != 0 && start.StartsWith("Top") ? ringNodes / 2 : 0;
 		if (start.EndsWith("CCW"))
 		{
 			xStep = -xStep;
-			wi = -1;
+			xInc = -1;
 			x = ringNodes - 1 - x;
 		}
 
 		for (var n = 0; n < ringNodes; n++)
 		{
 			nodes.Nodes[n].UpdateBufferPoint(x, 0);
-			x += wi;
+			x += xInc;
 			if (x < 0) x += ringNodes;
 			if (x >= ringNodes) x -= ringNodes;
-			for (var c = 0; c < listN; c++)
+			for (var c = 0; c < pointsPerNode; c++)
 			{
 				// dist is the vertex just behind y, and mult is how far y lies toward the next
 				// vertex (0..1). The node is interpolated along that edge.
-				var dist = (int)(bp * y) % bp;
-				var nextDist = (dist + 1) % bp;
-				var runner1 = (double)dist / bp;
-				var runner2 = (double)nextDist / bp;
+				var dist = (int)(vertexCount * y) % vertexCount;
+				var nextDist = (dist + 1) % vertexCount;
+				var runner1 = (double)dist / vertexCount;
+				var runner2 = (double)nextDist / vertexCount;
 
-				var mult = (y - runner1) / bpf;
+				var mult = (y - runner1) / vertexSpacing;
 
 				// Even vertices are outer tips at radius 0.5; odd vertices are inner corners at
-				// rMul.
-				var rad1 = dist % 2 == 0 ? .5 : rMul;
-				var rad2 = nextDist % 2 == 0 ? .5 : rMul;
+				// innerRadius.
+				var rad1 = dist % 2 == 0 ? .5 : innerRadius;
+				var rad2 = nextDist % 2 == 0 ? .5 : innerRadius;
 
 				var x1 = rad1 * Math.Sin(runner1 * 2 * Math.PI);
 				var y1 = rad1 * Math.Cos(runner1 * 2 * Math.PI);

@@ -93,17 +93,17 @@ public class ShapeStars_Nested(PropClass prop) : ShapeWithOffset(prop)
 		var inRad = (float)ColorUtils.InnerStarRadius(outRad);
 		// Each nested star in the diagram is drawn 1/8 of the outer radius smaller than the
 		// previous one. Any star whose radius drops to 1 px or below is skipped.
-		var hoop = outRad / 8f;
+		var radiusStep = outRad / 8f;
 
-		var stepX = wi / 2f;
-		var stepY = ht / 2f;
+		var cx = wi / 2f;
+		var cy = ht / 2f;
 
 		for (var n = 0; n < numStars; ++n)
 		{
-			var r = outRad - n * hoop;
+			var r = outRad - n * radiusStep;
 			if (r <= 1) continue;
 
-			var points = ColorUtils.StarPoints(NumPoints, r, stepX, stepY, -1);
+			var points = ColorUtils.StarPoints(NumPoints, r, cx, cy, -1);
 			using var path = new SKPath();
 			path.AddPoly(points);
 			g.DrawPath(path, borderPaint);
@@ -111,17 +111,17 @@ public class ShapeStars_Nested(PropClass prop) : ShapeWithOffset(prop)
 
 		if (string.IsNullOrEmpty(start)) return;
 
-		var top = stepY - outRad + 5;
-		var bottom = stepY + inRad + font.Size;
+		var top = cy - outRad + 5;
+		var bottom = cy + inRad + font.Size;
 		switch (start)
 		{
-			case "Top-CW": g.DrawText("1", stepX + 7, top, textPaint); break;
+			case "Top-CW": g.DrawText("1", cx + 7, top, textPaint); break;
 
-			case "Top-CCW": g.DrawText("1", stepX - 16, top, textPaint); break;
+			case "Top-CCW": g.DrawText("1", cx - 16, top, textPaint); break;
 
-			case "Bottom-CW": g.DrawText("1", stepX - 14, bottom, textPaint); break;
+			case "Bottom-CW": g.DrawText("1", cx - 14, bottom, textPaint); break;
 
-			case "Bottom-CCW": g.DrawText("1", stepX + 7, bottom, textPaint); break;
+			case "Bottom-CCW": g.DrawText("1", cx + 7, bottom, textPaint); break;
 		}
     }
 
@@ -136,10 +136,10 @@ public class ShapeStars_Nested(PropClass prop) : ShapeWithOffset(prop)
 		var maxLights = NodesPerStringList.Max();
 		SetBufferSize(maxLights, stars);
 
-		var hoop = 0.5;
+		var radius = 0.5;
 		// Radius step between stars. For 3 stars it is (3 * 0.0277 + 0.1666) / 2 ≈ 0.125, giving
 		// radii 0.5, 0.375 and 0.25. With a single star it is 0.
-		var hoopInner = stars > 1 ? (stars * .0277 + 0.1666) / (stars - 1) : 0f;
+		var radiusStep = stars > 1 ? (stars * .0277 + 0.1666) / (stars - 1) : 0f;
 
 		int bufY;
 		int yStep;
@@ -149,8 +149,8 @@ public class ShapeStars_Nested(PropClass prop) : ShapeWithOffset(prop)
 		if (stars > 1 && lightsPerString.First() < lightsPerString.Last())
 		{
 			// Handle stars given from min to max
-			hoop -= hoopInner * (stars - 1);
-			hoopInner = -hoopInner;
+			radius -= radiusStep * (stars - 1);
+			radiusStep = -radiusStep;
 
 			bufY = 0;
 			yStep = 1;
@@ -164,8 +164,8 @@ public class ShapeStars_Nested(PropClass prop) : ShapeWithOffset(prop)
 
 		for (var stringNum = 0; stringNum < stars; ++stringNum)
 		{
-			InitStar(hoop, stringNum, bufY, nodes);
-			hoop -= hoopInner;
+			InitStar(radius, stringNum, bufY, nodes);
+			radius -= radiusStep;
 			bufY += yStep;
 		}
 	}
@@ -176,34 +176,34 @@ public class ShapeStars_Nested(PropClass prop) : ShapeWithOffset(prop)
 		var nodesPerStar = lightsPerString[stringNumber];
 		// RGB gives one node per light with one coordinate each. Non-RGB gives one node holding
 		// every light's coordinate.
-		var possibleNodes = Prop.IsRgbPixels ? 1 : nodesPerStar;
+		var pointsPerNode = Prop.IsRgbPixels ? 1 : nodesPerStar;
 		var nodeCount = Prop.IsRgbPixels ? nodesPerStar : 1;
 
-		var innerRadius = outerRadius / 2.618034;
+		var innerRadius = outerRadius / ColorUtils.StarRadiusRatio;
 
-		var strtLoc = Prop.StartLocation;
+		var startLocation = Prop.StartLocation;
 		var ch = Prop.ChannelsPerNode;
 		var ringNodes = nodeCount;
 		// Ten vertices, matching the fixed five points; 0.1 below is one vertex spacing.
-		var intHoop = 10;
+		var vertexCount = 10;
 
-		var top = strtLoc.StartsWith("Top");
+		var top = startLocation.StartsWith("Top");
         ShapeParameter[] parms = ParmInfo;
-		var eff = parms[parms.Length - 1].Value != 0;
+		var effectsAtBottom = parms[parms.Length - 1].Value != 0;
 		var y = top ? 0d : .5;
 		var xStep = 1d / nodesPerStar;
 
 		var x = 0;
-		var wi = 1;
+		var xInc = 1;
 
 		// When effects start at the bottom and the string starts at the top, buffer positions
 		// shift by half the ring.
-		if (eff && top) x = ringNodes / 2;
+		if (effectsAtBottom && top) x = ringNodes / 2;
 
-		if (strtLoc.EndsWith("CCW"))
+		if (startLocation.EndsWith("CCW"))
 		{
 			xStep = -xStep;
-			wi = -1;
+			xInc = -1;
 			x = ringNodes - 1 - x;
 		}
 
@@ -216,14 +216,14 @@ public class ShapeStars_Nested(PropClass prop) : ShapeWithOffset(prop)
 			node.SetNodeChannels(n, Prop.ChannelInfo);
 			nodes.AddNode(node);
 
-			x += wi;
+			x += xInc;
 			if (x < 0) x += ringNodes;
 			if (x >= ringNodes) x -= ringNodes;
 
-			for (var _ = 0; _ < possibleNodes; _++)
+			for (var _ = 0; _ < pointsPerNode; _++)
 			{
-				var dist = (int)(intHoop * y) % intHoop;
-				var nextDist = (dist + 1) % intHoop;
+				var dist = (int)(vertexCount * y) % vertexCount;
+				var nextDist = (dist + 1) % vertexCount;
 				var runner1 = dist / 10d;
 				var runner2 = nextDist / 10d;
 				var mult = (y - runner1) / 0.1;

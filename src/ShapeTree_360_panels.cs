@@ -144,10 +144,10 @@ namespace ZenriVel.Preview
         {
             // One copy of the panel's node-per-string list is added for every panel in every tier,
             // so the total grows with the sum of all tier counts.
-            int tolLength = TierParms.Sum(p => p.Value);
+            int panelCount = TierParms.Sum(p => p.Value);
             // Clearing first keeps repeated calls from appending duplicate entries.
             NodesPerStringList.Clear();
-            for (int i = 0; i < tolLength; i++)
+            for (int i = 0; i < panelCount; i++)
             {
                 NodesPerStringList.AddRange(CustomGrid.NodesPerString);
             }
@@ -286,7 +286,7 @@ namespace ZenriVel.Preview
             int width = maxPanelCount * maxPanelWidth;
             // Each kept tier adds one full panel height to the buffer.
             int height = tierCount.Count * CustomGrid.Height;
-            float useConeAdj = ConeTruncate(ParmInfo[0].Value);
+            float coneTruncate = ConeTruncate(ParmInfo[0].Value);
             tilt = CalcTiltFactor(ParmInfo[1].Value);
             int nodeInc = CustomGrid.NodesPerString.Count;
             int stringOff = 0;
@@ -297,8 +297,8 @@ namespace ZenriVel.Preview
                 int ty = isTop ? tIdx : tierCount.Count - 1 - tIdx;
                 int curTierCount = tierCount[ty];
                 int curTierOff = tierOffsets[ty];
-                int panelWidth = curTierCount * maxPanelWidth;
-                if (panelWidth <= 0)
+                int tierWidth = curTierCount * maxPanelWidth;
+                if (tierWidth <= 0)
                 {
                     continue;
                 }
@@ -306,7 +306,7 @@ namespace ZenriVel.Preview
                 // make offset positive
                 while (curTierOff < 0)
                 {
-                    curTierOff += panelWidth;
+                    curTierOff += tierWidth;
                 }
 
                 // Rows are counted from the buffer's bottom; tier index ty sits gridHeight rows
@@ -320,16 +320,16 @@ namespace ZenriVel.Preview
                     // allow tiers to start either left or right of back regardless of location
                     int panelIdx2 = isLtoR ? panelIdx : curTierCount - 1 - panelIdx;
                     int panelX = panelIdx2 * maxPanelWidth;
-                    PropNodeClass? pnt = null;
+                    PropNodeClass? propNode = null;
                     // For non-pixel props the whole panel is one node with one channel set, and
                     // every grid cell in it appends a coordinate to that node.
                     if (!Prop.IsRgbPixels)
                     {
-                        float pval = panelIdx2 * wScale;
+                        float bufferX = panelIdx2 * wScale;
                         // for individual lights, we'll add them to a string from top to bottom, or 'upwards'
-                        pnt = new PropNodeClass(stringOff, chanPerNode, (int)pval, tierCount.Count - 1 - ty);
-                        pnt.SetNodeChannels(0, Prop.ChannelInfo!);
-                        nodes.AddNode(pnt);
+                        propNode = new PropNodeClass(stringOff, chanPerNode, (int)bufferX, tierCount.Count - 1 - ty);
+                        propNode.SetNodeChannels(0, Prop.ChannelInfo!);
+                        nodes.AddNode(propNode);
                     }
                     foreach (var node in innerNodes)
                     {
@@ -339,21 +339,21 @@ namespace ZenriVel.Preview
                         {
                             // Only the first grid cell of a node sets its buffer position; the
                             // other cells only add screen coordinates.
-                            float pval = ((panelX + nodeRef[0].X + curTierOff) % panelWidth) * wScale;
-                            pnt = new PropNodeClass(stringOff + node.StringNum, chanPerNode, (int)pval, gridOffY - nodeRef[0].Y);
-                            pnt.SetNodeChannels(node.NodeNum, Prop.ChannelInfo!);
-                            nodes.AddNode(pnt);
+                            float bufferX = ((panelX + nodeRef[0].X + curTierOff) % tierWidth) * wScale;
+                            propNode = new PropNodeClass(stringOff + node.StringNum, chanPerNode, (int)bufferX, gridOffY - nodeRef[0].Y);
+                            propNode.SetNodeChannels(node.NodeNum, Prop.ChannelInfo!);
+                            nodes.AddNode(propNode);
                         }
 
                         foreach (SKPointI refPoint in nodeRef)
                         {
                             // The offset rotates lights around the tier and the modulo wraps them;
                             // e.g. width 20, column 18, offset 5 gives 3, xpct 0.15.
-                            double xpct = (((panelX + refPoint.X + curTierOff) % panelWidth) / (double)panelWidth);
+                            double xpct = (((panelX + refPoint.X + curTierOff) % tierWidth) / (double)tierWidth);
                             // The half-row centers each light vertically in its row; cone
                             // truncation then scales the height fraction.
-                            double ypct = (gridOffY - refPoint.Y + 0.5) / height * useConeAdj;
-                            AppendScreenCoord(pnt!, xpct, ypct);
+                            double ypct = (gridOffY - refPoint.Y + 0.5) / height * coneTruncate;
+                            AppendScreenCoord(propNode!, xpct, ypct);
                         }
                     }
                     // Each panel consumes one panel's worth of strings, so the next panel's string

@@ -57,18 +57,18 @@ namespace ZenriVel.Preview
             // Non-pixel strands become a single node, and the inner loop then appends every light
             // of the strand to it.
             int childCount = Prop.IsRgbPixels ? nodesPerString : 1;
-            int stringCount = nodesPerString / childCount;
+            int pointsPerNode = nodesPerString / childCount;
             float tiltFactor = CalcTiltFactor(ForwardTilt.Value);
 
             // find the spiral size
-            SKSize wiDefSize = DefaultSize;
-            baseY = -wiDefSize.Height / 2;
+            SKSize defaultSize = DefaultSize;
+            baseY = -defaultSize.Height / 2;
             double spiralRate = Revolutions.Value / (double)Revolutions.FactorOfTen;
             double spiralRad = spiralRate * Radians360;
             // Height per radian of rotation: the full height is covered over the total spiral
             // angle.
-            adjc = wiDefSize.Height / spiralRad; // adjustment for y
-            baseRadius = wiDefSize.Width / 2;
+            adjc = defaultSize.Height / spiralRad; // adjustment for y
+            baseRadius = defaultSize.Width / 2;
             // Radius lost per radian, so the radius falls from baseRadius at the bottom to zero at
             // the top.
             adjr = baseRadius / spiralRad;
@@ -80,10 +80,10 @@ namespace ZenriVel.Preview
             // evenly spread along the curve.
             double length = (pt2 * spiralRad / 2) * Math.Sqrt(1 + (baseRadius * baseRadius) / pt);
             double integralc = (pt / (2 * adjr)) * Arcsinh(baseRadius / pt2);
-            double tolLength = Math.Abs(length + integralc);
+            double totalLength = Math.Abs(length + integralc);
             // n lights have n - 1 gaps; a single light uses the whole length to avoid dividing by
             // zero.
-            lightSpacing = nodesPerString > 1 ? tolLength / (nodesPerString - 1) : tolLength;
+            lightSpacing = nodesPerString > 1 ? totalLength / (nodesPerString - 1) : totalLength;
             double crcSpace = nodesPerString > 1 ? spiralRad / (nodesPerString - 1) : spiralRad;
 
             // rotation offset
@@ -102,7 +102,7 @@ namespace ZenriVel.Preview
             }
 
             SetBufferSize(strandCount, childCount);
-            for (int strat = 0; strat < strandCount; ++strat)
+            for (int strand = 0; strand < strandCount; ++strand)
             {
                 double t = 0;
                 // Seeds the current point at the base for each strand, since CalcNextPoint
@@ -111,17 +111,17 @@ namespace ZenriVel.Preview
 
                 for (int curChild = 0; curChild < childCount; curChild++)
                 {
-                    PropNodeClass newPnt = new PropNodeClass(strat, channelCnt, pidx % strandCount, curChild);
-                    newPnt.SetNodeChannels(curChild, Prop.ChannelInfo!);
-                    nodes.AddNode(newPnt);
+                    PropNodeClass node = new PropNodeClass(strand, channelCnt, pidx % strandCount, curChild);
+                    node.SetNodeChannels(curChild, Prop.ChannelInfo!);
+                    nodes.AddNode(node);
 
-                    for (int pick = 0; pick < stringCount; pick++)
+                    for (int pick = 0; pick < pointsPerNode; pick++)
                     {
                         // Forward tilt lowers lights by their depth y, as in the other tree
                         // shapes.
-                        double adjy2 = spiralZ - (spiralY * tiltFactor);
+                        double screenY = spiralZ - (spiralY * tiltFactor);
                         float brightness = GetBrightnessFromTrigValue((float)Math.Sin(t + curOffsetRadians));
-                        newPnt.AppendScreenCoord((float)spiralX, (float)adjy2, brightness);
+                        node.AppendScreenCoord((float)spiralX, (float)screenY, brightness);
 
                         // crcSpace is only a first guess; CalcNextPoint corrects t until the
                         // straight distance matches lightSpacing.

@@ -53,18 +53,18 @@ namespace ZenriVel.Preview
             // The font and paints are disposed after the diagram is drawn.
             using var font = new SKFont(DiagramTypefaceStandard, 12F, scaleX: 1F, skewX: 0F);
             using var textPaint = CreateDiagramTextPaint(font);
-            using var redPen = CreateDiagramLinePaint();
+            using var linePaint = CreateDiagramLinePaint();
 
             bool isTop = Prop.StartLocation.StartsWith("Top");
             int tierCount = ParmInfo[0].Value;
             // The tree triangle is at most half the panel height wide so it keeps its proportions.
-            float height = Math.Min(wi, ht / 2);
-            float xoff = (wi - height) / 2;
+            float baseWidth = Math.Min(wi, ht / 2);
+            float xoff = (wi - baseWidth) / 2;
             float xmid = wi / 2F;
 
             // draw tree
-            g.DrawLine(xoff, ht, xmid, 0, redPen);
-            g.DrawLine(xoff + height, ht, xmid, 0, redPen);
+            g.DrawLine(xoff, ht, xmid, 0, linePaint);
+            g.DrawLine(xoff + baseWidth, ht, xmid, 0, linePaint);
             if (tierCount <= 0)
             {
                 return;
@@ -77,20 +77,20 @@ namespace ZenriVel.Preview
             {
                 // text will fit on each tier line
                 float ypos = ht - 1;
-                for (int zidx = 0; zidx < tierCount; zidx++)
+                for (int tierIdx = 0; tierIdx < tierCount; tierIdx++)
                 {
-                    int lblIdx = isTop ? tierCount - zidx : zidx + 1;
+                    int lblIdx = isTop ? tierCount - tierIdx : tierIdx + 1;
                     string line = lblIdx.ToString(CultureInfo.CurrentCulture);
-                    float width = textPaint.MeasureText(line);
+                    float textWidth = textPaint.MeasureText(line);
                     // Tier lines narrow toward the top in line with the drawn triangle.
-                    float xDelta = height * (1F - ((float)zidx / tierCount)) / 2F;
-                    g.DrawLine(xmid - xDelta, ypos, xmid + xDelta, ypos, redPen);
+                    float xDelta = baseWidth * (1F - ((float)tierIdx / tierCount)) / 2F;
+                    g.DrawLine(xmid - xDelta, ypos, xmid + xDelta, ypos, linePaint);
                     // With crowded lines, only the bottom and top labels are kept so text does not
                     // overlap.
-                    if (font.Size < vAdj || zidx == 0 || zidx == tierCount - 1)
+                    if (font.Size < vAdj || tierIdx == 0 || tierIdx == tierCount - 1)
                     {
                         float textY = Math.Max(0F, ypos - 3F);
-                        g.DrawText(line, xmid - width / 2F, textY, textPaint);
+                        g.DrawText(line, xmid - textWidth / 2F, textY, textPaint);
                     }
                     ypos -= vAdj;
                 }
@@ -98,13 +98,13 @@ namespace ZenriVel.Preview
             else
             {
                 string line = tierCount.ToString(CultureInfo.CurrentCulture);
-                float ypos2 = isTop ? ht - font.Size : 2F + font.Size;
-                float width = textPaint.MeasureText(line);
-                g.DrawText(line, xmid - width / 2F, ypos2, textPaint);
+                float ypos = isTop ? ht - font.Size : 2F + font.Size;
+                float textWidth = textPaint.MeasureText(line);
+                g.DrawText(line, xmid - textWidth / 2F, ypos, textPaint);
                 line = "1";
-                width = textPaint.MeasureText(line);
-                ypos2 = isTop ? 2F + font.Size : ht - font.Size;
-                g.DrawText("1", xmid - width / 2F, ypos2, textPaint);
+                textWidth = textPaint.MeasureText(line);
+                ypos = isTop ? 2F + font.Size : ht - font.Size;
+                g.DrawText("1", xmid - textWidth / 2F, ypos, textPaint);
             }
         }
 
@@ -153,7 +153,7 @@ namespace ZenriVel.Preview
             int parm_tier_cnt = ParmInfo[0].Value;
             int parm_v_density = ParmInfo[1].Value;
             int parm_h_density = ParmInfo[2].Value;
-            float useConeAdj = ConeTruncate(ParmInfo[3].Value);
+            float coneTruncate = ConeTruncate(ParmInfo[3].Value);
             tilt = CalcTiltFactor(ParmInfo[4].Value);
             // Zero counts would give no lights and divide by zero below, so nothing is built.
             if (parm_tier_cnt == 0 || parm_v_density == 0 || parm_h_density == 0 || Prop.IsRgbPixels)
@@ -162,39 +162,39 @@ namespace ZenriVel.Preview
             }
 
             bool isTop = Prop.StartLocation.StartsWith("Top");
-            int cnt_per_chan = Prop.ChannelsPerNode;
+            int channelsPerNode = Prop.ChannelsPerNode;
             // A single tier with vertical density above 50 gets more circles; e.g. 60 gives
             // (60-33)*4 = 108.
-            int numInCircle = parm_tier_cnt > 1 || parm_v_density <= 50
+            int circlesPerTier = parm_tier_cnt > 1 || parm_v_density <= 50
                 ? parm_v_density
                 : (parm_v_density - 33) * 4;
-            int nodes_per_tier = numInCircle * parm_tier_cnt;
+            int totalCircles = circlesPerTier * parm_tier_cnt;
             // Lights per circle at the base scale with density, e.g. 30 circles, density 10 gives
             // 61.
-            int def_desired = (nodes_per_tier * 2 * parm_h_density / 10) + 1;
+            int def_desired = (totalCircles * 2 * parm_h_density / 10) + 1;
             for (int pidx = 0; pidx < parm_tier_cnt; pidx++)
             {
                 int yval = isTop ? parm_tier_cnt - 1 - pidx : pidx;
-                PropNodeClass newPl = new PropNodeClass(pidx, cnt_per_chan, 0, yval);
-                newPl.SetNodeChannels(0, Prop.ChannelInfo!);
-                nodes.AddNode(newPl);
+                PropNodeClass node = new PropNodeClass(pidx, channelsPerNode, 0, yval);
+                node.SetNodeChannels(0, Prop.ChannelInfo!);
+                nodes.AddNode(node);
 
-                for (int plidx = 0; plidx < numInCircle; plidx++)
+                for (int plidx = 0; plidx < circlesPerTier; plidx++)
                 {
                     // Each circle's height fraction runs across the whole tree, e.g. tier 1 of 3,
                     // 10 circles, circle 5 gives 15/30 = 0.5.
-                    double ypct = (double)(yval * numInCircle + plidx) / nodes_per_tier * useConeAdj;
+                    double ypct = (double)(yval * circlesPerTier + plidx) / totalCircles * coneTruncate;
                     // Fewer lights are placed on higher, smaller circles, in proportion to the
                     // remaining radius.
                     double desired = def_desired * (1 - ypct);
-                    double cd = 1 / desired;
+                    double xStep = 1 / desired;
                     double xpct = 0;
                     // Steps round the circle until one full turn, so a fractional step count drops
                     // the last partial light.
                     while (xpct < 1)
                     {
-                        AppendScreenCoord(newPl, xpct, ypct);
-                        xpct += cd;
+                        AppendScreenCoord(node, xpct, ypct);
+                        xpct += xStep;
                     }
                 }
             }

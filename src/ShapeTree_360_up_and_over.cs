@@ -59,9 +59,9 @@ public class ShapeTree_360_up_and_over : ShapeWithOffset
         // Each pass draws a full diameter, so half a turn split over all passes covers the whole
         // circle, e.g. 8 strings with no folds step 22.5° each.
         double theta = -Math.PI / offsetCount;
-        string letter = Prop.StartLocation;
-        double aRadians = ShapeBase.Degrees2Radians(ShapeBase.GetAngleOffset360(letter) - 90);
-        if (letter.EndsWith("CCW"))
+        string startLocation = Prop.StartLocation;
+        double aRadians = ShapeBase.Degrees2Radians(ShapeBase.GetAngleOffset360(startLocation) - 90);
+        if (startLocation.EndsWith("CCW"))
         {
             theta = -theta;
         }
@@ -153,13 +153,13 @@ public class ShapeTree_360_up_and_over : ShapeWithOffset
         // Every pass has two legs on opposite sides, so the RGB buffer is twice as wide as the
         // number of passes.
         int nodesPerString = offsetCount * 2;
-        string letter = Prop.StartLocation;
-        int intAngle = ShapeBase.GetAngleOffset360(letter);
+        string startLocation = Prop.StartLocation;
+        int angleOffset = ShapeBase.GetAngleOffset360(startLocation);
         // start in the back
-        double aRadians = OffsetRadians360 + ShapeBase.Degrees2Radians(intAngle - 180);
+        double aRadians = OffsetRadians360 + ShapeBase.Degrees2Radians(angleOffset - 180);
 
         double thetaRadians = -Math.PI / offsetCount;
-        bool isCCW = letter.EndsWith("CCW");
+        bool isCCW = startLocation.EndsWith("CCW");
         if (isCCW)
         {
             thetaRadians = -thetaRadians;
@@ -169,7 +169,7 @@ public class ShapeTree_360_up_and_over : ShapeWithOffset
         {
             // Shifts the buffer column so column zero follows the start location instead of always
             // sitting at the back.
-            int frontCell = intAngle * nodesPerString / 360; // might not be zero
+            int frontCell = angleOffset * nodesPerString / 360; // might not be zero
             SetBufferSize(nodesPerString, lightsPerString);
             int stringIndex = 0;
             for (int i = 0; i < offsetCount; i++)
@@ -182,35 +182,35 @@ public class ShapeTree_360_up_and_over : ShapeWithOffset
                     // string begins at fold zero.
                     stringIndex = 0;
                 }
-                float angleStringBrightness = (float)Math.Sin(aRadians);
-                float topAndOverCosine = (float)Math.Cos(aRadians);
+                float angleSine = (float)Math.Sin(aRadians);
+                float angleCosine = (float)Math.Cos(aRadians);
                 // Depth from the cosine gives brightness from 0.333 to 1, since 0.66666 plus or
                 // minus a third stays in that range.
-                float matrixOffset = topAndOverCosine / 3;
+                float brightnessOffset = angleCosine / 3;
                 // Odd folds run the pass in the opposite direction, so the first leg is on the
                 // other side of the centre.
                 float stringOffset = foldingIndex % 2 == 1 ? -0.5f : 0.5f;
                 // CW strings fill the buffer from the right edge so columns still read left to
                 // right around the tree.
-                int stringIndex1 = isCCW ? frontCell + i : nodesPerString - 1 + frontCell - i;
+                int bufferColumn = isCCW ? frontCell + i : nodesPerString - 1 + frontCell - i;
                 if (foldingIndex % 2 == 1)
                 {
                     // Odd folds start on the far leg, which sits half the buffer width away, and
                     // their front and back brightness swap.
-                    stringIndex1 += offsetCount;
-                    matrixOffset = -matrixOffset; // 1 and 3
+                    bufferColumn += offsetCount;
+                    brightnessOffset = -brightnessOffset; // 1 and 3
                 }
                 // Keeps the column inside the buffer after the frontCell and offsetCount shifts.
-                stringIndex1 %= nodesPerString;
-                float brightness = 0.66666f + matrixOffset;
+                bufferColumn %= nodesPerString;
+                float brightness = 0.66666f + brightnessOffset;
                 for (int z = 0; z < lightsPerString; z++)
                 {
-                    int lightsPerString1 = z;
-                    float zOffset = (lightsPerString1 + 0.5f) * fStep;
+                    int lightIndex = z;
+                    float zOffset = (lightIndex + 0.5f) * fStep;
                     float stringLength = (1 - zOffset) * stringOffset;
-                    float xOffset = stringLength * topAndOverCosine;
-                    float yOffset = stringLength * angleStringBrightness;
-                    PropNodeClass newNode = new(offsetIndex, channelsPerNode, stringIndex1, lightsPerString1);
+                    float xOffset = stringLength * angleCosine;
+                    float yOffset = stringLength * angleSine;
+                    PropNodeClass newNode = new(offsetIndex, channelsPerNode, bufferColumn, lightIndex);
                     newNode.SetNodeChannels(stringIndex, Prop.ChannelInfo);
                     nodes.AddNode(newNode);
                     // Forward tilt lowers lights at the back and raises those at the front in
@@ -221,18 +221,18 @@ public class ShapeTree_360_up_and_over : ShapeWithOffset
                 // start at the other end
                 stringOffset = -stringOffset;
                 // The return leg is the opposite side of the tree, half the buffer width away.
-                stringIndex1 = (stringIndex1 + offsetCount) % nodesPerString;
-                brightness = 0.66666f - matrixOffset;
+                bufferColumn = (bufferColumn + offsetCount) % nodesPerString;
+                brightness = 0.66666f - brightnessOffset;
                 for (int z = 0; z < lightsPerString; z++)
                 {
                     // The return leg walks back down from the top, so its height index counts
                     // down.
-                    int lightsPerString1 = lightsPerString - z - 1;
-                    float zOffset = (lightsPerString1 + 0.5f) * fStep;
+                    int lightIndex = lightsPerString - z - 1;
+                    float zOffset = (lightIndex + 0.5f) * fStep;
                     float stringLength = (1 - zOffset) * stringOffset;
-                    float xOffset = stringLength * topAndOverCosine;
-                    float yOffset = stringLength * angleStringBrightness;
-                    PropNodeClass newNode = new(offsetIndex, channelsPerNode, stringIndex1, lightsPerString1);
+                    float xOffset = stringLength * angleCosine;
+                    float yOffset = stringLength * angleSine;
+                    PropNodeClass newNode = new(offsetIndex, channelsPerNode, bufferColumn, lightIndex);
                     newNode.SetNodeChannels(stringIndex, Prop.ChannelInfo);
                     nodes.AddNode(newNode);
                     newNode.AppendScreenCoord(yOffset, zOffset - 0.5f - xOffset * tiltFactor, brightness);
@@ -257,20 +257,20 @@ public class ShapeTree_360_up_and_over : ShapeWithOffset
                 {
                     int pos = 0;
                     int dir = 1;
-                    float angleStringBrightness = (float)Math.Sin(aRadians);
-                    float topAndOverCosine = (float)Math.Cos(aRadians);
-                    float matrixOffset = topAndOverCosine / 3;
-                    float brightness = 0.666f + matrixOffset;
-                    float brightness2 = 0.666f - matrixOffset;
+                    float angleSine = (float)Math.Sin(aRadians);
+                    float angleCosine = (float)Math.Cos(aRadians);
+                    float brightnessOffset = angleCosine / 3;
+                    float brightness = 0.666f + brightnessOffset;
+                    float brightness2 = 0.666f - brightnessOffset;
                     // Points for the far leg are gathered separately and appended after the near
                     // leg, mirrored to the other side of the centre.
                     List<PropNodeClass.ScreenPoint> backCoords = new();
                     for (int k = 0; k < lightsPerString; k++)
                     {
                         float zOffset = (pos + 0.5f) * fStep;
-                        float zOffset2 = (1 - zOffset) * 0.5f;
-                        float xOffset = zOffset2 * topAndOverCosine;
-                        float yOffset = zOffset2 * angleStringBrightness;
+                        float radius = (1 - zOffset) * 0.5f;
+                        float xOffset = radius * angleCosine;
+                        float yOffset = radius * angleSine;
                         newNode.AppendScreenCoord(yOffset, zOffset - 0.5f - xOffset * tiltFactor, brightness);
                         backCoords.Add(new PropNodeClass.ScreenPoint(-yOffset, zOffset - 0.5f + xOffset * tiltFactor, brightness2));
                         pos += dir;

@@ -26,8 +26,8 @@ public class ShapeTree_360_wedges : ShapeVertical360
     {
         // Must be set before InitVertical360, which calls AppendScreenCoord for every light.
         coneTruncate = ShapeBase.ConeTruncate(TruncateCone.Value);
-        string letter = Prop.StartLocation;
-        InitVertical360(letter.EndsWith("CCW"), ShapeBase.GetAngleOffset360(letter), nodes);
+        string startLocation = Prop.StartLocation;
+        InitVertical360(startLocation.EndsWith("CCW"), ShapeBase.GetAngleOffset360(startLocation), nodes);
     }
 
     [System.Reflection.Obfuscation(Exclude = false, Feature = "preset(maximum)")]

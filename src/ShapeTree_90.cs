@@ -13,8 +13,8 @@ public class ShapeTree_90 : ShapeWedgeTrees
     [System.Reflection.Obfuscation(Exclude = false, Feature = "preset(maximum)")]
     internal override void InitShape(PropNodeCollection nodes)
     {
-        string letter = Prop.StartLocation;
+        string start = Prop.StartLocation;
         // Start locations ending in "Left" wire the wedge from the left.
-        InitWedgeTree(90, letter.EndsWith("Left"), nodes);
+        InitWedgeTree(90, start.EndsWith("Left"), nodes);
     }
 }

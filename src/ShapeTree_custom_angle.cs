@@ -41,16 +41,15 @@ public class ShapeTree_custom_angle : ShapeMatrix
         {
             return;
         }
-        int alt = Alternate.Value;
-        bool isAlt = alt == 1;
+        bool isAlt = Alternate.Value == 1;
         int channelsPerNode = Prop.ChannelsPerNode;
         TiltFactor = ShapeBase.CalcTiltFactor(ForwardTilt.Value);
         int foldCount = FoldCount.Value + 1;
         int totalNodesPerString = StringCount.Value * foldCount;
         // Lights are split evenly across folds; any remainder is dropped, e.g. 50 lights with 2
         // folds gives 3 folds of 16, so 48 lights.
-        int lightsPerString = LightsPerString.Value / foldCount;
-        int lightsPerString2 = lightsPerString * foldCount;
+        int lightsPerFold = LightsPerString.Value / foldCount;
+        int lightsPerString = lightsPerFold * foldCount;
         double aRadians = ShapeBase.Degrees2Radians(StartAngle.Value);
         // Each fold gets an equal share of the coverage, e.g. 360° over 8 strings with 1 fold is
         // 22.5° per fold.
@@ -67,22 +66,22 @@ public class ShapeTree_custom_angle : ShapeMatrix
         {
             int dir = IsCCW ? 1 : -1;
             int nodeIndex = IsCCW ? 0 : totalNodesPerString - 1;
-            SetBufferSize(totalNodesPerString, lightsPerString);
+            SetBufferSize(totalNodesPerString, lightsPerFold);
             for (int i = 0; i < totalNodesPerString; i++)
             {
                 int offsetIndex = i / foldCount;
                 int foldIndex = i % foldCount;
-                int stringIndex1 = nodeIndex % totalNodesPerString;
+                int bufferColumn = nodeIndex % totalNodesPerString;
                 UpdateAngle(aRadians);
-                for (int z = 0; z < lightsPerString; z++)
+                for (int z = 0; z < lightsPerFold; z++)
                 {
                     // Even folds run top to bottom when the string starts at the top, odd folds
                     // the reverse, so the string zigzags.
-                    int lightsPerString1 = IsTopToBot == (foldIndex % 2 == 0) ? lightsPerString - z - 1 : z;
-                    PropNodeClass newNode = new(offsetIndex, channelsPerNode, stringIndex1, lightsPerString1);
-                    int index = foldIndex * lightsPerString + z;
-                    nodes.SetChannelsAndAdd(newNode, index, Prop.ChannelInfo, lightsPerString2, isAlt);
-                    float zOffset = (lightsPerString1 + 0.5f) / lightsPerString; // true if top to bottom
+                    int lightIndex = IsTopToBot == (foldIndex % 2 == 0) ? lightsPerFold - z - 1 : z;
+                    PropNodeClass newNode = new(offsetIndex, channelsPerNode, bufferColumn, lightIndex);
+                    int index = foldIndex * lightsPerFold + z;
+                    nodes.SetChannelsAndAdd(newNode, index, Prop.ChannelInfo, lightsPerString, isAlt);
+                    float zOffset = (lightIndex + 0.5f) / lightsPerFold; // true if top to bottom
                     AppendScreenCoord(newNode, zOffset);
                 }
                 nodeIndex += dir;
@@ -101,12 +100,12 @@ public class ShapeTree_custom_angle : ShapeMatrix
                 PropNodeClass newNode = new(i, channelsPerNode, stringIndex, 0);
                 newNode.SetNodeChannels(0, Prop.ChannelInfo);
                 nodes.AddNode(newNode);
-                for (int j = 0; j < lightsPerString2; j++)
+                for (int j = 0; j < lightsPerString; j++)
                 {
-                    float zOffset = (zPos + 0.5f) / lightsPerString;
+                    float zOffset = (zPos + 0.5f) / lightsPerFold;
                     AppendScreenCoord(newNode, zOffset);
                     zPos += dir;
-                    if (zPos < 0 || zPos >= lightsPerString)
+                    if (zPos < 0 || zPos >= lightsPerFold)
                     {
                         dir = -dir;
                         zPos += dir;

@@ -96,16 +96,14 @@ public abstract class ShapeVertical360 : ShapeMatrix
         {
             return;
         }
-        int alt = Alternate.Value;
-        bool isAlt = alt == 1;
+        bool isAlt = Alternate.Value == 1;
         TiltFactor = ShapeBase.CalcTiltFactor(ForwardTilt.Value);
-        int motionEffectStart = MotionEffectStart.Value;
-        bool isMotionStart = motionEffectStart == 1;
+        bool isMotionStart = MotionEffectStart.Value == 1;
         int foldCount = FoldCount.Value + 1;
         int offsetCount = StringCount.Value * foldCount;
         // Lights are split evenly across folds; any remainder is dropped.
-        int lightsPerString = LightsPerString.Value / foldCount;
-        int lightsPerString2 = lightsPerString * foldCount;
+        int lightsPerFold = LightsPerString.Value / foldCount;
+        int lightsPerString = lightsPerFold * foldCount;
         int channelsPerNode = Prop.ChannelsPerNode;
         int dir = isLtoR ? 1 : -1;
         int quarters = Quarters.Value;
@@ -116,8 +114,7 @@ public abstract class ShapeVertical360 : ShapeMatrix
         // Starts half a turn from the given offset, on the side that matches the direction of
         // travel.
         double aRadians = ShapeBase.Degrees2Radians(degreeOffsetFromBack) - dir * Radians360 / 2 + stepOffsetRadians;
-        string letter = Prop.StartLocation;
-        IsTopToBot = letter.StartsWith("Top");
+        IsTopToBot = Prop.StartLocation.StartsWith("Top");
         if (Prop.IsRgbPixels)
         {
             // Only a full circle is shifted so the buffer follows the start location; partial
@@ -133,20 +130,20 @@ public abstract class ShapeVertical360 : ShapeMatrix
             // Right-to-left strings count down from the last column so adjacent columns stay
             // adjacent around the tree.
             int backStringIndex = isLtoR ? frontCell : offsetCount + frontCell - 1;
-            SetBufferSize(offsetCount, lightsPerString);
+            SetBufferSize(offsetCount, lightsPerFold);
             for (int i = 0; i < offsetCount; i++)
             {
                 int offsetIndex = i / foldCount;
                 int foldIndex = i % foldCount;
-                int stringIndex1 = backStringIndex % offsetCount;
+                int bufferColumn = backStringIndex % offsetCount;
                 UpdateAngle(aRadians + i * stepRadians);
-                for (int z = 0; z < lightsPerString; z++)
+                for (int z = 0; z < lightsPerFold; z++)
                 {
-                    int lightsPerString1 = IsTopToBot == (foldIndex % 2 == 0) ? lightsPerString - z - 1 : z;
-                    PropNodeClass newNode = new(offsetIndex, channelsPerNode, stringIndex1, lightsPerString1);
-                    int index = foldIndex * lightsPerString + z;
-                    nodes.SetChannelsAndAdd(newNode, index, Prop.ChannelInfo, lightsPerString2, isAlt);
-                    float zOffset = (lightsPerString1 + 0.5f) / lightsPerString; // true if top to bottom
+                    int lightIndex = IsTopToBot == (foldIndex % 2 == 0) ? lightsPerFold - z - 1 : z;
+                    PropNodeClass newNode = new(offsetIndex, channelsPerNode, bufferColumn, lightIndex);
+                    int index = foldIndex * lightsPerFold + z;
+                    nodes.SetChannelsAndAdd(newNode, index, Prop.ChannelInfo, lightsPerString, isAlt);
+                    float zOffset = (lightIndex + 0.5f) / lightsPerFold; // true if top to bottom
                     AppendScreenCoord(newNode, zOffset);
                 }
                 backStringIndex += dir;
@@ -160,22 +157,22 @@ public abstract class ShapeVertical360 : ShapeMatrix
             for (int i = 0; i < StringCount.Value; i++)
             {
                 int zPos = 0;
-                int dir1 = 1;
+                int zDir = 1;
                 int stringIndex = isLtoR ? i : StringCount.Value - i - 1;
                 PropNodeClass newNode = new(i, channelsPerNode, stringIndex, 0);
                 newNode.SetNodeChannels(0, Prop.ChannelInfo);
                 nodes.AddNode(newNode);
-                for (int j = 0; j < lightsPerString2; j++)
+                for (int j = 0; j < lightsPerString; j++)
                 {
-                    float zOffset = (zPos + 0.5f) / lightsPerString;
+                    float zOffset = (zPos + 0.5f) / lightsPerFold;
                     AppendScreenCoord(newNode, zOffset);
-                    zPos += dir1;
+                    zPos += zDir;
                     // Reverses at either end of a fold and turns by one step, since the next fold
                     // sits one angle further around.
-                    if (zPos < 0 || zPos >= lightsPerString)
+                    if (zPos < 0 || zPos >= lightsPerFold)
                     {
-                        dir1 = -dir1;
-                        zPos += dir1;
+                        zDir = -zDir;
+                        zPos += zDir;
                         aRadianCurrent += stepRadians;
                         UpdateAngle(aRadianCurrent);
                     }

@@ -45,9 +45,9 @@ public abstract class ShapeWedgeTrees : ShapeMatrix
     [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
     public override void PaintShapeDiagram(SKCanvas g, int width, int height)
     {
-        var sl = Prop.StartLocation;
+        var startLocation = Prop.StartLocation;
         DrawVerticalMatrix(g, width, height, StringCount.Value, FoldCount.Value,
-            sl.EndsWith(StartLocationLeft), sl.StartsWith(StartLocationTop));
+            startLocation.EndsWith(StartLocationLeft), startLocation.StartsWith(StartLocationTop));
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ public abstract class ShapeWedgeTrees : ShapeMatrix
             for (var s = 0; s < totalStrands; s++)
             {
                 var stringBlock = s / numFolds;
-                var noFold = s % numFolds;
+                var foldIndex = s % numFolds;
 
                 // Right-to-left numbers the strands from the far end, so string 0 stays on the
                 // visual start side.
@@ -108,21 +108,21 @@ public abstract class ShapeWedgeTrees : ShapeMatrix
                 {
                     // Even folds run one way and odd folds the other, so a folded string zigzags;
                     // startsAtTop chooses which way fold 0 runs.
-                    var topDown = startsAtTop == (noFold % 2 == 0) ? numLightsPerString - step - 1 : step;
+                    var topDown = startsAtTop == (foldIndex % 2 == 0) ? numLightsPerString - step - 1 : step;
                     // The +0.5 centers each bulb in its slot, e.g. 10 lights put the first bulb at
                     // 0.05 before truncation.
-                    var curBoth = (topDown + 0.5F) / numLightsPerString * truncate;
+                    var ypct = (topDown + 0.5F) / numLightsPerString * truncate;
                     var node = new PropNodeClass(stringBlock, channelsPerNode, stringNum, topDown);
-                    var nodeIndex = noFold * numLightsPerString + step;
+                    var nodeIndex = foldIndex * numLightsPerString + step;
                     nodes.SetChannelsAndAdd(node, nodeIndex, Prop.ChannelInfo, totalLights,
                         alt);
                     // a perspective tilt moves the lights down
-                    var poffset = (1 - curBoth) * 0.5F; // how far perpendicular to the radius
-                    // Bulbs nearer the base (smaller curBoth) sit farther out, so the tilt drops
+                    var poffset = (1 - ypct) * 0.5F; // how far perpendicular to the radius
+                    // Bulbs nearer the base (smaller ypct) sit farther out, so the tilt drops
                     // them more; x weights it toward strands facing the viewer.
-                    var tiltF = poffset * x;
-                    var tiltO = poffset * y;
-                    node.AppendScreenCoord(tiltO, curBoth - 0.5F - tiltF * tilt, brightness);
+                    var depth = poffset * x;
+                    var xOffset = poffset * y;
+                    node.AppendScreenCoord(xOffset, ypct - 0.5F - depth * tilt, brightness);
                 }
             }
         }
@@ -147,17 +147,17 @@ public abstract class ShapeWedgeTrees : ShapeMatrix
                 // single flex node.
                 for (var step = 0; step < totalLights; step++)
                 {
-                    var curBoth = (stepOnString + 0.5F) / numLightsPerString * truncate;
+                    var ypct = (stepOnString + 0.5F) / numLightsPerString * truncate;
                     var angle = start + lastStrand * angleStep;
                     var y = (float)Math.Sin(angle);
                     var x = (float)Math.Cos(angle);
                     var brightness = GetBrightnessFromTrigValue(x);
 
                     // a perspective tilt moves the lights down
-                    var poffset = (1 - curBoth) * 0.5F; // how far perpendicular to the radius
-                    var tiltF = poffset * x;
-                    var tiltO = poffset * y;
-                    node.AppendScreenCoord(tiltO, curBoth - 0.5F - tiltF * tilt, brightness);
+                    var poffset = (1 - ypct) * 0.5F; // how far perpendicular to the radius
+                    var depth = poffset * x;
+                    var xOffset = poffset * y;
+                    node.AppendScreenCoord(xOffset, ypct - 0.5F - depth * tilt, brightness);
 
                     stepOnString += moveBy;
 

@@ -70,16 +70,16 @@ public class ShapeWindow_Frame : ShapeWithOffset
     [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
     public override void PaintShapeDiagram(SKCanvas g, int wi, int ht)
     {
-        using var f = new SKFont(DiagramTypefaceStandard);
-        using var p = CreateDiagramTextPaint(f);
-        using var w = CreateDiagramLinePaint();
+        using var font = new SKFont(DiagramTypefaceStandard);
+        using var textPaint = CreateDiagramTextPaint(font);
+        using var linePaint = CreateDiagramLinePaint();
 
         // since it's not upright, we don't care if the strings are short.
-        var leftSideLength = ParmInfo[0].Value;
+        var topLength = ParmInfo[0].Value;
         // At least 2 rows, so the spacing math never divides by zero or 1 for a tiny side count.
         var stringsPerSide = Math.Max(2, ParmInfo[1].Value);
-        var rightSideLength = ParmInfo[2].Value;
-        var longestSide = Math.Max(leftSideLength, rightSideLength);
+        var bottomLength = ParmInfo[2].Value;
+        var longestSide = Math.Max(topLength, bottomLength);
 
         // One pixel is held back so the top and bottom strokes are not clipped.
         var hSpacer = ht - 1F; // total height available, less room for the N/S lines
@@ -88,8 +88,8 @@ public class ShapeWindow_Frame : ShapeWithOffset
 
         float leftSideX;
         float rightSideX; // where to draw the verticals (on E and W)
-        float leftSideY;
-        float rightSideY; // top and bottom of the verticals
+        float topY;
+        float bottomY; // top and bottom of the verticals
 
         // Height is the first guess; if the frame comes out wider than the canvas it is scaled by
         // width and centered vertically.
@@ -100,29 +100,29 @@ public class ShapeWindow_Frame : ShapeWithOffset
             hSpacer = vSpacer * stringsPerSide;
             leftSideX = 1;
             rightSideX = wi - 1;
-            leftSideY = (ht - hSpacer) / 2;
-            rightSideY = leftSideY + hSpacer;
+            topY = (ht - hSpacer) / 2;
+            bottomY = topY + hSpacer;
         }
         else // based on height
         {
-            leftSideY = 1;
-            rightSideY = ht - 1;
+            topY = 1;
+            bottomY = ht - 1;
             leftSideX = (wi - shorterFrameW) / 2;
             rightSideX = leftSideX + shorterFrameW; // top and bottom of the W and E lines
         }
 
-        g.DrawLine(leftSideX, leftSideY, leftSideX, rightSideY, w);
-        g.DrawLine(rightSideX, leftSideY, rightSideX, rightSideY, w);
+        g.DrawLine(leftSideX, topY, leftSideX, bottomY, linePaint);
+        g.DrawLine(rightSideX, topY, rightSideX, bottomY, linePaint);
 
         // where each number is drawn
-        var differenceBetweenSides = (rightSideLength - leftSideLength) * vSpacer;
+        var differenceBetweenSides = (bottomLength - topLength) * vSpacer;
         var startX = leftSideX + 5;
         var topX = rightSideX - 15;
-        var startTopY = leftSideY + f.Size + 2;
-        var endY = rightSideY - 10;
+        var startTopY = topY + font.Size + 2;
+        var endY = bottomY - 10;
         var endBottomY = startTopY + 4;
-        var endTopY = endY - f.Size - 2;
-        var digitWidth = p.MeasureText("1");
+        var endTopY = endY - font.Size - 2;
+        var digitWidth = textPaint.MeasureText("1");
         // Centers the 8-pixel arrow under or over the digit "1", e.g. a 6-pixel digit gives a
         // 1-pixel margin.
         var halfDigitMargin = (8 - digitWidth) / 2;
@@ -131,72 +131,72 @@ public class ShapeWindow_Frame : ShapeWithOffset
         switch (Prop.StartLocation)
         {
             case StartLocationTopLeftCw:
-                g.DrawLine(leftSideX + differenceBetweenSides, leftSideY, rightSideX, leftSideY, w);
-                g.DrawLine(leftSideX, rightSideY, rightSideX, rightSideY, w);
-                g.DrawText("1", startX, startTopY, p);
+                g.DrawLine(leftSideX + differenceBetweenSides, topY, rightSideX, topY, linePaint);
+                g.DrawLine(leftSideX, bottomY, rightSideX, bottomY, linePaint);
+                g.DrawText("1", startX, startTopY, textPaint);
                 path.MoveTo(startX + digitWidth + 5, startTopY);
                 path.LineTo(startX + digitWidth + 5 + 8, startTopY - 4);
                 path.LineTo(startX + digitWidth + 5, startTopY - 8);
                 path.Close();
                 break;
             case StartLocationTopLeftCcw:
-                g.DrawLine(leftSideX + differenceBetweenSides, leftSideY, rightSideX, leftSideY, w);
-                g.DrawLine(leftSideX, rightSideY, rightSideX, rightSideY, w);
-                g.DrawText("1", startX + halfDigitMargin, startTopY, p);
+                g.DrawLine(leftSideX + differenceBetweenSides, topY, rightSideX, topY, linePaint);
+                g.DrawLine(leftSideX, bottomY, rightSideX, bottomY, linePaint);
+                g.DrawText("1", startX + halfDigitMargin, startTopY, textPaint);
                 path.MoveTo(startX, endBottomY);
                 path.LineTo(startX + 8, endBottomY);
                 path.LineTo(startX + 4, endBottomY + 8);
                 path.Close();
                 break;
             case StartLocationTopRightCw:
-                g.DrawLine(leftSideX, leftSideY, rightSideX - differenceBetweenSides, leftSideY, w);
-                g.DrawLine(leftSideX, rightSideY, rightSideX, rightSideY, w);
-                g.DrawText("1", topX + halfDigitMargin, startTopY, p);
+                g.DrawLine(leftSideX, topY, rightSideX - differenceBetweenSides, topY, linePaint);
+                g.DrawLine(leftSideX, bottomY, rightSideX, bottomY, linePaint);
+                g.DrawText("1", topX + halfDigitMargin, startTopY, textPaint);
                 path.MoveTo(topX, endBottomY);
                 path.LineTo(topX + 8, endBottomY);
                 path.LineTo(topX + 4, endBottomY + 8);
                 path.Close();
                 break;
             case StartLocationTopRightCcw:
-                g.DrawLine(leftSideX, leftSideY, rightSideX - differenceBetweenSides, leftSideY, w);
-                g.DrawLine(leftSideX, rightSideY, rightSideX, rightSideY, w);
-                g.DrawText("1", topX, startTopY, p);
+                g.DrawLine(leftSideX, topY, rightSideX - differenceBetweenSides, topY, linePaint);
+                g.DrawLine(leftSideX, bottomY, rightSideX, bottomY, linePaint);
+                g.DrawText("1", topX, startTopY, textPaint);
                 path.MoveTo(topX - 5, startTopY);
                 path.LineTo(topX - 5 - 8, startTopY - 4);
                 path.LineTo(topX - 5, startTopY - 8);
                 path.Close();
                 break;
             case StartLocationBottomLeftCw: // 1
-                g.DrawLine(leftSideX, leftSideY, rightSideX, leftSideY, w);
-                g.DrawLine(leftSideX - differenceBetweenSides, rightSideY, rightSideX, rightSideY, w);
-                g.DrawText("1", startX + halfDigitMargin, endY, p);
+                g.DrawLine(leftSideX, topY, rightSideX, topY, linePaint);
+                g.DrawLine(leftSideX - differenceBetweenSides, bottomY, rightSideX, bottomY, linePaint);
+                g.DrawText("1", startX + halfDigitMargin, endY, textPaint);
                 path.MoveTo(startX, endTopY);
                 path.LineTo(startX + 8, endTopY);
                 path.LineTo(startX + 4, endTopY - 8);
                 path.Close();
                 break;
             case StartLocationBottomLeftCcw:
-                g.DrawLine(leftSideX, leftSideY, rightSideX, leftSideY, w);
-                g.DrawLine(leftSideX - differenceBetweenSides, rightSideY, rightSideX, rightSideY, w);
-                g.DrawText("1", startX, endY, p);
-                path.MoveTo(startX + digitWidth + 0x5, endY);
-                path.LineTo(startX + digitWidth + 0x5 + 8, endY - 4);
-                path.LineTo(startX + digitWidth + 0x5, endY - 8);
+                g.DrawLine(leftSideX, topY, rightSideX, topY, linePaint);
+                g.DrawLine(leftSideX - differenceBetweenSides, bottomY, rightSideX, bottomY, linePaint);
+                g.DrawText("1", startX, endY, textPaint);
+                path.MoveTo(startX + digitWidth + 5, endY);
+                path.LineTo(startX + digitWidth + 5 + 8, endY - 4);
+                path.LineTo(startX + digitWidth + 5, endY - 8);
                 path.Close();
                 break;
             case StartLocationBottomRightCw:
-                g.DrawLine(leftSideX, leftSideY, rightSideX, leftSideY, w);
-                g.DrawLine(leftSideX, rightSideY, rightSideX + differenceBetweenSides, rightSideY, w);
-                g.DrawText("1", topX, endY, p);
+                g.DrawLine(leftSideX, topY, rightSideX, topY, linePaint);
+                g.DrawLine(leftSideX, bottomY, rightSideX + differenceBetweenSides, bottomY, linePaint);
+                g.DrawText("1", topX, endY, textPaint);
                 path.MoveTo(topX - 5, endY);
                 path.LineTo(topX - 5 - 8, endY - 4);
                 path.LineTo(topX - 5, endY - 8);
                 path.Close();
                 break;
             case StartLocationBottomRightCcw:
-                g.DrawLine(leftSideX, leftSideY, rightSideX, leftSideY, w);
-                g.DrawLine(leftSideX, rightSideY, rightSideX + differenceBetweenSides, rightSideY, w);
-                g.DrawText("1", topX + halfDigitMargin, endY, p);
+                g.DrawLine(leftSideX, topY, rightSideX, topY, linePaint);
+                g.DrawLine(leftSideX, bottomY, rightSideX + differenceBetweenSides, bottomY, linePaint);
+                g.DrawText("1", topX + halfDigitMargin, endY, textPaint);
                 path.MoveTo(topX, endTopY);
                 path.LineTo(topX + 8, endTopY);
                 path.LineTo(topX + 4, endTopY - 8);
@@ -204,8 +204,8 @@ public class ShapeWindow_Frame : ShapeWithOffset
                 break;
             // With no start marker, only non-zero legs are drawn and no arrow is added.
             case "n/a":
-                if (leftSideLength > 0) g.DrawLine(leftSideX, leftSideY, rightSideX, leftSideY, w);
-                if (rightSideLength > 0) g.DrawLine(leftSideX, rightSideY, rightSideX, rightSideY, w);
+                if (topLength > 0) g.DrawLine(leftSideX, topY, rightSideX, topY, linePaint);
+                if (bottomLength > 0) g.DrawLine(leftSideX, bottomY, rightSideX, bottomY, linePaint);
                 break;
         }
 
@@ -214,14 +214,14 @@ public class ShapeWindow_Frame : ShapeWithOffset
 
         // The text paint is switched to fill so the arrow is a solid triangle; it is not reused
         // afterwards.
-        p.Style = SKPaintStyle.Fill;
-        g.DrawPath(path, p);
+        textPaint.Style = SKPaintStyle.Fill;
+        g.DrawPath(path, textPaint);
     }
 
     [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
     internal override void InitShape(PropNodeCollection nodes)
     {
-        var numberOfNodes = nodes.CreateNodes(1, NumLights, Prop.ChannelsPerNode,
+        var pointsPerNode = nodes.CreateNodes(1, NumLights, Prop.ChannelsPerNode,
             Prop.IsRgbPixels, Prop.ChannelInfo);
         var actualNodeCount = nodes.Nodes.Count;
         // +2 adds one column for each side, so the sides line up outside the horizontal legs.
@@ -309,16 +309,16 @@ public class ShapeWindow_Frame : ShapeWithOffset
 
         // For backward runs the buffer index counts down from the last node.
         var index = nextNode < 0 ? actualNodeCount - 1 : 0;
-        for (var star = 0; star < actualNodeCount; star++)
+        for (var nodeNum = 0; nodeNum < actualNodeCount; nodeNum++)
         {
-            nodes.Nodes[star].UpdateBufferPoint(index, 0);
+            nodes.Nodes[nodeNum].UpdateBufferPoint(index, 0);
             index += nextNode;
 
-            // Each node gets numberOfNodes points, walked along the frame one cell at a time.
-            for (var element = 0; element < numberOfNodes; element++)
+            // Each node gets pointsPerNode points, walked along the frame one cell at a time.
+            for (var element = 0; element < pointsPerNode; element++)
             {
                 // Cell centers are mapped into [-0.5, 0.5] on both axes.
-                nodes.Nodes[star].AppendScreenCoord((xFrame + 0.5F) / maxLeg - 0.5F,
+                nodes.Nodes[nodeNum].AppendScreenCoord((xFrame + 0.5F) / maxLeg - 0.5F,
                     (yFrame + 0.5F) / ParmInfo[1].Value - 0.5F, 1);
 
                 // move cursor to next position

@@ -90,20 +90,20 @@ public class ShapeWreath : ShapeWithOffset
 
         arrowDegree = arrowDegree / 360F * 2F * (float)Math.PI;
 
-        var xArrowRadius = width / 2F * 0.85F;
+        var arrowRadius = width / 2F * 0.85F;
         // The digit "1" goes just past the start arc in the winding direction, at 85% of the
         // radius.
-        var xArrow = wi / 2F - pad * 2 + xArrowRadius * (float)Math.Cos(arrowDegree);
-        var yArrow = ht / 2F + pad * 2 + xArrowRadius * (float)Math.Sin(arrowDegree);
+        var xArrow = wi / 2F - pad * 2 + arrowRadius * (float)Math.Cos(arrowDegree);
+        var yArrow = ht / 2F + pad * 2 + arrowRadius * (float)Math.Sin(arrowDegree);
 
-        using var f = new SKFont(DiagramTypefaceStandard);
-        using var p = CreateDiagramTextPaint(f);
-        using var w = CreateDiagramLinePaint();
-        g.DrawText("1", xArrow, yArrow, p);
+        using var font = new SKFont(DiagramTypefaceStandard);
+        using var textPaint = CreateDiagramTextPaint(font);
+        using var linePaint = CreateDiagramLinePaint();
+        g.DrawText("1", xArrow, yArrow, textPaint);
 
         var heightPad = (ht - width) / 2;
 
-        w.StrokeWidth = rows < 2 ? 3 : 1;
+        linePaint.StrokeWidth = rows < 2 ? 3 : 1;
         for (var r = 0; r < rows; r++)
         {
             var widthPad = (wi - width) / 2;
@@ -111,7 +111,7 @@ public class ShapeWreath : ShapeWithOffset
             for (var seg = 0; seg < columns; seg++)
             {
                 var oval = SKRect.Create(widthPad, heightPad, width, width);
-                g.DrawArc(oval, startDegree, sweep, false, w);
+                g.DrawArc(oval, startDegree, sweep, false, linePaint);
                 startDegree += stepDegrees;
             }
 
@@ -127,54 +127,54 @@ public class ShapeWreath : ShapeWithOffset
     [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
     internal override void InitShape(PropNodeCollection nodes)
     {
-        var halfSegs = ParmInfo[2].Value;
+        var ringCount = ParmInfo[2].Value;
         // Integer division gives how many times each section zigzags across its width, e.g. 50
         // lights and width 3 give 16.
-        var segs = ParmInfo[1].Value / halfSegs;
+        var segs = ParmInfo[1].Value / ringCount;
         var stringsPerSide = ParmInfo[0].Value * segs;
         var step = Math.Max(1, ParmInfo[3].Value);
 
         // This check comes after the division, so a width of 0 would already have divided by zero.
-        if (ParmInfo[0].Value < 1 || halfSegs < 1)
+        if (ParmInfo[0].Value < 1 || ringCount < 1)
             return;
 
-        var segmentCount = halfSegs * segs;
+        var segmentCount = ringCount * segs;
         var channelsPerNode = Prop.ChannelsPerNode;
-        var radsPerStep = GetStartAngleVertical(Prop.StartLocation);
+        var startAngle = GetStartAngleVertical(Prop.StartLocation);
 
         // for RGB, create each node (segments) as one node
         // For non-RGB, create all nodes on a string as a group (to simulate a flex node), and arrange them as a "wreath"
-        var outsideCircle = Prop.StartLocation.EndsWith("-CW");
-        var firstMain = Prop.StartLocation.Contains("-Outside-");
+        var clockwise = Prop.StartLocation.EndsWith("-CW");
+        var startsOutside = Prop.StartLocation.Contains("-Outside-");
 
         if (Prop.IsRgbPixels)
         {
-            SetBufferSize(stringsPerSide, halfSegs);
+            SetBufferSize(stringsPerSide, ringCount);
             for (var stringsDone = 0; stringsDone < stringsPerSide; stringsDone++)
             {
                 var sblock = stringsDone / segs;
                 var noSeg = stringsDone % segs;
 
-                for (var rows = 0; rows < halfSegs; rows++)
+                for (var rows = 0; rows < ringCount; rows++)
                 {
                     // Alternate passes reverse the ring order so the lights snake inward and
                     // outward.
-                    var main = firstMain == (noSeg % 2 == 0) ? halfSegs - rows - 1 : rows;
-                    var wreathWide =
-                        0.5 - 0.02 * step * (halfSegs - main - 1); // number of rings of lights deep to start
+                    var main = startsOutside == (noSeg % 2 == 0) ? ringCount - rows - 1 : rows;
+                    var radius =
+                        0.5 - 0.02 * step * (ringCount - main - 1); // number of rings of lights deep to start
 
                     //start from 0 degrees (straight up) and move in the correct direction.
-                    var rads = radsPerStep + Radians360 * (outsideCircle ? stringsDone : stringsPerSide - stringsDone) /
+                    var rads = startAngle + Radians360 * (clockwise ? stringsDone : stringsPerSide - stringsDone) /
                         stringsPerSide;
 
                     var node = new PropNodeClass(sblock, channelsPerNode,
-                        outsideCircle ? stringsDone : stringsPerSide - stringsDone - 1, main);
-                    node.SetNodeChannels(noSeg * halfSegs + rows, Prop.ChannelInfo);
+                        clockwise ? stringsDone : stringsPerSide - stringsDone - 1, main);
+                    node.SetNodeChannels(noSeg * ringCount + rows, Prop.ChannelInfo);
 
                     nodes.AddNode(node);
 
-                    var ptY = (float)(wreathWide * Math.Sin(rads));
-                    var ptX = (float)(wreathWide * Math.Cos(rads));
+                    var ptY = (float)(radius * Math.Sin(rads));
+                    var ptX = (float)(radius * Math.Cos(rads));
                     node.AppendScreenCoord(ptY, ptX, 1); //Cos & Sin flipped so we get 0,0 at top center
                 }
             }
@@ -191,7 +191,7 @@ public class ShapeWreath : ShapeWithOffset
         {
             var pos = 0;
             var move = 1;
-            var stringNum = outsideCircle ? strs : ParmInfo[0].Value - strs - 1;
+            var stringNum = clockwise ? strs : ParmInfo[0].Value - strs - 1;
 
             var node = new PropNodeClass(strs, channelsPerNode, stringNum, 0);
             node.SetNodeChannels(0, Prop.ChannelInfo);
@@ -199,19 +199,19 @@ public class ShapeWreath : ShapeWithOffset
 
             for (var nodeDone = 0; nodeDone < segmentCount; nodeDone++)
             {
-                double value = outsideCircle ? seg2 : stringsPerSide - seg2 - 1;
-                var rads = radsPerStep + Radians360 * value / stringsPerSide;
-                var wreathWide = 0.5 - 0.02 * step * pos;
+                double value = clockwise ? seg2 : stringsPerSide - seg2 - 1;
+                var rads = startAngle + Radians360 * value / stringsPerSide;
+                var radius = 0.5 - 0.02 * step * pos;
 
-                var ptY = (float)(wreathWide * Math.Sin(rads));
-                var ptX = (float)(wreathWide * Math.Cos(rads));
+                var ptY = (float)(radius * Math.Sin(rads));
+                var ptX = (float)(radius * Math.Cos(rads));
                 node.AppendScreenCoord(ptY, ptX, 1); //Cos & Sin flipped so we get 0,0 at top center
 
                 pos += move;
 
                 // At the inner or outer ring the direction reverses and the angle moves to the
                 // next slot, repeating the end ring.
-                if (pos < 0 || pos >= halfSegs)
+                if (pos < 0 || pos >= ringCount)
                 {
                     move = -move;
                     pos += move;

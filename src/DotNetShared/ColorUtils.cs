@@ -3,7 +3,7 @@ namespace ZenriVel.DotNetShared;
 public static class ColorUtils
 {
     /// <summary>The ratio of a regular star's outer radius to its inner one.</summary>
-    private const double StarRadiusRatio = 2.618034;
+    internal const double StarRadiusRatio = 2.618034;
 
     public static readonly string[] RGBColorOrderChoices =
     {

@@ -32,7 +32,7 @@ public class ShapeCircles_Nested : ShapeWithOffset
     private readonly ShapeParameter[] parmInfo = new ShapeParameter[]
         {
             new(1, 100,  1, static _ => $"Inner Radius %", 0),
-            new(1, 1000, 100/2,  shape => $"{shape.NumberLabel}{shape.NodeLabel} on Circle 1", 0),
+            new(1, 1000, 50,  shape => $"{shape.NumberLabel}{shape.NodeLabel} on Circle 1", 0),
             new(0, 1000, 0,  shape => $"{shape.NumberLabel}{shape.NodeLabel} on Circle 2", 0),
             new(0, 1000, 0,  shape => $"{shape.NumberLabel}{shape.NodeLabel} on Circle 3", 0),
             new(0, 1000, 0,  shape => $"{shape.NumberLabel}{shape.NodeLabel} on Circle 4", 0),

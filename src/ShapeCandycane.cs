@@ -39,15 +39,15 @@ public abstract class ShapeCandycane : ShapeWithOffset
         float bottom = height - 15;
 
         var stringCount = ParmInfo[0].Value;
-        var nodes = ParmInfo[2].Value;
+        var folds = ParmInfo[2].Value;
         var startLoc = Prop.StartLocation;
 
         // Use pixel size to determine increments
         float availableHeight = Math.Min(width, (bottom - top));
-        var segments = (nodes + 2) * stringCount;
+        var segments = (folds + 2) * stringCount;
         int xChg;
         var xAxis = xChg = Math.Max(5, Convert.ToInt32((availableHeight * 0.25f) / segments));
-        int yChg = (nodes + 1) * stringCount * xChg + stringCount * xAxis;
+        int yChg = (folds + 1) * stringCount * xChg + stringCount * xAxis;
 
         float centerY = Math.Min(bottom - ((bottom - top) / 4), top + yChg);
         int candySize = yChg * 2;
@@ -91,7 +91,7 @@ public abstract class ShapeCandycane : ShapeWithOffset
         {
             bool foldDir = !isTop;
             g.DrawText($"{n + 1}", startOfs - 3, yText, textPaint);
-            for (int f = 0; f <= nodes; f++)
+            for (int f = 0; f <= folds; f++)
             {
                 g.DrawLine(startOfs, bottom, startOfs, centerY, paint);
                 float dia = centerMove * 2;
@@ -102,7 +102,7 @@ public abstract class ShapeCandycane : ShapeWithOffset
                 offCanvas = startOfs < 0 || startOfs > width - 1;
                 float nextX = startOfs + xChg;
                 centerMove += centerYChg;
-                if (f < nodes)
+                if (f < folds)
                 {
                     if (foldDir)
                     {
@@ -223,7 +223,7 @@ public abstract class ShapeCandycane : ShapeWithOffset
                 nodes.AddNode(nodeInfo);
                 for (int t = 0; t < totalFolds; t++)
                 {
-                    float pct = (float)(fold + 0.5f) / nodesPerString;
+                    float pct = (fold + 0.5f) / nodesPerString;
                     var currX = yFold * (startLoc_CW ^ candycaneDir == -1
                             ? lightsPerString - lgt - 1 : lgt);
 
