@@ -1934,17 +1934,17 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
                 case ChannelGridFormats.EntryPerChannel:
 
                     List<string> colorNames = new();
-                    var sortedColors = RgbShortOrder;   
+                    var colorOrder = RgbShortOrder;   
 
                     switch (StringType)
                     {
                         case PropStringType.DumbRGB:
                             {
-                                if (sortedColors.Length >= 3)
+                                if (colorOrder.Length >= 3)
                                 {
                                     for (var s = 0; s < 3; s++)
                                     {
-                                        colorNames.Add(GetRGBWColorName(sortedColors[s]));
+                                        colorNames.Add(GetRGBWColorName(colorOrder[s]));
                                     }
                                 }
                                 break;
@@ -1952,11 +1952,11 @@ public class PropClass : PropOrGroupBase, IComparable<PropClass>
 
                         case PropStringType.DumbRGBW:
                             {
-                                if (sortedColors.Length >= 4)
+                                if (colorOrder.Length >= 4)
                                 {
                                     for (var s = 0; s < 4; s++)
                                     {
-                                        colorNames.Add(GetRGBWColorName(sortedColors[s]));
+                                        colorNames.Add(GetRGBWColorName(colorOrder[s]));
                                     }
                                 }
                                 break;

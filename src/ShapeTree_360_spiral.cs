@@ -44,7 +44,7 @@ namespace ZenriVel.Preview
         }
 
         /// <summary>Does the calculations for the spiral layout.</summary>
-        /// <param name="isLtoR">True if start location direction is clockwise..</param>
+        /// <param name="isLtoR">True if the start location ends in CCW, which runs left to right across the front.</param>
         /// <param name="degreeOffsetFromBack">Mounting angle; guess 180 for arches.</param>
         [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
         internal override void InitSpiral(bool isLtoR, int degreeOffsetFromBack, PropNodeCollection nodes)
