@@ -8,9 +8,9 @@ using ZenriVel.Stubs;
 namespace ZenriVel.Preview.Tests;
 
 /// <summary>
-/// One test for each job of the library, through its own classes.
+/// One test for each thing the library does, through its own classes.
 /// </summary>
-public class JobTests
+public class LibraryTests
 {
     private static string SamplePreviewsFile => Path.Combine(TestSetup.RepoRoot, "examples", "data", "Previews", PreviewCollections.PreviewFileName);
 
